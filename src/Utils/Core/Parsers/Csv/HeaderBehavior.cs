@@ -1,0 +1,8 @@
+namespace DorbeNor.Utils.Core.Parsers.Csv;
+
+public enum HeaderBehavior
+{
+    NoHeader,
+    Ignore,
+    AsFirstRecord
+}

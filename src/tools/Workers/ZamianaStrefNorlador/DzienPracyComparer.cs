@@ -1,0 +1,17 @@
+using Soneta.Kalend;
+using Soneta.Kalend.KalendModule;
+using System.Collections;
+
+namespace dorbenor.tools.Workers.ZamianaStrefNorlador
+{
+    /// <summary>
+    /// Orders work days by date; both arguments must be DzienPracy rows.
+    /// </summary>
+    public class DzienPracyComparer : IComparer
+    {
+        public int Compare(object x, object y)
+        {
+            return (new CaseInsensitiveComparer()).Compare(((DzienPracyRow)(DzienPracy)x).Data, ((DzienPracyRow)(DzienPracy)y).Data);
+        }
+    }
+}
