@@ -12,6 +12,7 @@ using dorbenor.tools.Dto;
 using dorbenor.tools.ExcelObject;
 using dorbenor.tools.UI.Enums;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ImportCechyReferencyjnejWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Soneta.Kadry;
 using Soneta.Kalend;
 using Soneta.Types;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ImportCreateDzienWorker), typeof(DzienPracy))]
 namespace dorbenor.tools.Workers;
 
 /// <summary>
@@ -208,8 +209,8 @@ public class ImportCreateDzienWorker
             {
                 Kod       = iter[0].ToString(),
                 Date      = DateTime.Parse(iter[1].ToString() ?? string.Empty),
-                OdGodziny = StrefaImport.StringToTime(iter[2].ToString()),
-                Czas      = StrefaImport.StringToTime(iter[3].ToString())
+                OdGodziny = DzienImport.StringToTime(iter[2].ToString()),
+                Czas      = DzienImport.StringToTime(iter[3].ToString())
             };
             listOfWorkTimes.Add(dzienExport);
         }

@@ -11,6 +11,7 @@ using Soneta.Kadry;
 using Soneta.Kalend;
 using Soneta.Types;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ImportNadgodzin), typeof(DzienPracy))]
 namespace dorbenor.tools.Workers;
 
 /// <summary>

@@ -16,6 +16,7 @@ using Trace=System.Diagnostics.Trace;
 using Soneta.Types;
 using System.Security.AccessControl;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ImportStrukturWorker), typeof(StrukturaOrganizacyjna))]
 namespace dorbenor.tools.Workers
 {
    /// <summary>

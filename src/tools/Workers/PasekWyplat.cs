@@ -13,6 +13,7 @@ using System.Threading;
 using dorbenor.tools.UI.Params;
 using Microsoft.Extensions.DependencyInjection;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.PasekWyplat), typeof(Wyplata))]
 namespace dorbenor.tools.Workers
 {
    /// <summary>
@@ -54,14 +55,14 @@ namespace dorbenor.tools.Workers
                // Named by employee code plus the ZUS month (two digits) and year. When that name
                // is taken, a suffix is added that starts at _2.
                case "GOOGLE POLAND SP. Z O.O.":
-                   reportRes.TemplateFileName = path + @"\Wydruk\wyplata pasek z adresem_Google_Ik.aspx";
+                   reportRes.TemplateFileName = Path.Combine(path, "Wydruk", "wyplata pasek z adresem_Google_Ik.aspx");
                    int n= 1;
-                   fileName =Path.GetDirectoryName(this.@params.Plik)+@"\"+$"{pasek.Pracownik.Kod}_{pasek.ListaPlac.MiesiacZUS.Month:D2}_{pasek.ListaPlac.MiesiacZUS.Year}_payslip.pdf";
+                   fileName =Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.ListaPlac.MiesiacZUS.Month:D2}_{pasek.ListaPlac.MiesiacZUS.Year}_payslip.pdf");
 
                    while( File.Exists(fileName))
                    {
                        n++;
-                       fileName =Path.GetDirectoryName(this.@params.Plik)+@"\"+$"{pasek.Pracownik.Kod}_{pasek.ListaPlac.MiesiacZUS.Month:D2}_{pasek.ListaPlac.MiesiacZUS.Year}_payslip_{n}.pdf";
+                       fileName =Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.ListaPlac.MiesiacZUS.Month:D2}_{pasek.ListaPlac.MiesiacZUS.Year}_payslip_{n}.pdf");
                    }
                    break;
                case "GARRIREN POLAND SPÓŁKA Z OGRANICZONĄ ODPOWIEDZIALNOŚCIĄ":
@@ -73,27 +74,27 @@ namespace dorbenor.tools.Workers
                          pesel =dok.Dokument.SeriaNumer;
                    else
                          pesel = pasek.Pracownik.PESEL;
-                   reportRes.TemplateFileName = path + @"\Wydruk\wyplata pasek z adresem.aspx";
+                   reportRes.TemplateFileName = Path.Combine(path, "Wydruk", "wyplata pasek z adresem.aspx");
                    int m= 0;
-                   fileName =Path.GetDirectoryName(this.@params.Plik)+@"\"+$"{pasek.Pracownik.NazwiskoImię}_{pesel}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf";
+                   fileName =Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.NazwiskoImię}_{pesel}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf");
                    // Named by surname and first name, ID number and payslip date in MM-DD-YYYY
                    // order. Clashes get a suffix starting at -1.
                    while( File.Exists(fileName))
                    {
                        m++;
-                       fileName =Path.GetDirectoryName(this.@params.Plik)+@"\"+$"{pasek.Pracownik.NazwiskoImię}_{pesel}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}-{m}.pdf";
+                       fileName =Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.NazwiskoImię}_{pesel}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}-{m}.pdf");
                    }
                    break;
                // Named by employee code and payslip date in MM-DD-YYYY order. Clashes get a suffix
                // starting at -1.
                default:
-                   reportRes.TemplateFileName = path + @"\Wydruk\wyplata pasek z adresem.aspx";
+                   reportRes.TemplateFileName = Path.Combine(path, "Wydruk", "wyplata pasek z adresem.aspx");
                    int i = 0;
-                   fileName = Path.GetDirectoryName(this.@params.Plik) + @"\" + $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf"; ;
+                   fileName = Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf"); ;
                    while(File.Exists(fileName))
                    {
                        i++;
-                       fileName = Path.GetDirectoryName(this.@params.Plik) + @"\" + $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}-{i}.pdf";
+                       fileName = Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}-{i}.pdf");
                    }
                    break;
             }

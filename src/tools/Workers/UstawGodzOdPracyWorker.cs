@@ -6,6 +6,7 @@ using Soneta.Kadry;
 using Soneta.Kalend;
 using Soneta.Types;
 using System.Diagnostics;
+[assembly: Worker(typeof(dorbenor.tools.Workers.UstawGodzOdPracyWorker), typeof(DzienPracy))]
 namespace dorbenor.tools.Workers
 {
     /// <summary>
@@ -53,7 +54,7 @@ namespace dorbenor.tools.Workers
                             Time czasPraca = Time.Zero;
                             var dzienKalkulatora = KalkulatorPracy[g.Data];
 
-                            if (dzienKalkulatora.Definicja.Typ != TypDnia.Praca)
+                            if (dzienKalkulatora.Definicja.Typ != TypDnia.Pracy)
                             {
                                 Trace.WriteLine($"Nie zmieniono godziny rozpoczecia pracy. Pracownik: {p} Data: {g.Data} - Dzien nie jest dniem pracy", "LOG ZMIANA ROZPOCZECIA PRACY");
                                 continue;

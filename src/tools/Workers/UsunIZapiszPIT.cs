@@ -6,6 +6,7 @@ using Soneta.Core;
 using Soneta.Kadry;
 using System.Diagnostics;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.UsunIZapiszPIT), typeof(Deklaracja))]
 namespace dorbenor.tools.Workers
 {
     /// <summary>
@@ -58,7 +59,7 @@ namespace dorbenor.tools.Workers
                                     // employee's text is replaced because it would act as a folder
                                     // separator in the path.
                                     var nazwaZal = d.DeklaracjaKorygowana != null ? "KOREKTA " + zal.Name : zal.Name;
-                                    using var x = File.Create(@params.Sciezka + "\\" + pracownik.ToString().Replace("/", "_") + " - " + nazwaZal);
+                                    using var x = File.Create(Path.Combine(@params.Sciezka, pracownik.ToString().Replace("/", "_") + " - " + nazwaZal));
                                     // The file is written before the attachment is deleted, so a
                                     // failed write stops the action before that attachment is
                                     // removed.

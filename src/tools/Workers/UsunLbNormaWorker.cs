@@ -4,6 +4,7 @@ using Soneta.Kalend;
 using Soneta.Types;
 using System.Diagnostics;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.UsunLbNormaWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers
 {
     /// <summary>
@@ -48,7 +49,7 @@ namespace dorbenor.tools.Workers
                             Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} dzien planu nie zosta zmieniony, dzien pracy jest stworzony", "LOG USUŃ LB");
                             continue;
                         }
-                        if (dzien_kalendarza.Definicja.Typ != TypDnia.Praca)
+                        if (dzien_kalendarza.Definicja.Typ != TypDnia.Pracy)
                         {
                             Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} dzien planu nie zosta zmieniony, dzien pracy nie jest dniem pracy", "LOG USUŃ LB");
                             continue;
@@ -62,7 +63,7 @@ namespace dorbenor.tools.Workers
 
                         if (p.DniPlanu[dzien] is DzienPlanu dzienp)
                         {
-                            if (dzienp.Definicja.Typ != TypDnia.Praca)
+                            if (dzienp.Definicja.Typ != TypDnia.Pracy)
                             {
                                 Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} dzien planu nie zosta zmieniony, dzien planu nie jest dniem pracy", $"LOG USUŃ LB");
                                 continue;
@@ -94,7 +95,7 @@ namespace dorbenor.tools.Workers
                         }
 
                         var dk = p[dzien].Etat.Kalendarz.Dni[dzien];
-                        if (dk.Definicja.Typ != TypDnia.Praca)
+                        if (dk.Definicja.Typ != TypDnia.Pracy)
                         {
                             Trace.WriteLine($"Pracownik: {p},W dniu {dzien} dzien planu nie zosta zmieniony, dzień nie jest dniem pracy", "LOG USUŃ LB");
                             continue;

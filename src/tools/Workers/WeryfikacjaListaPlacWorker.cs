@@ -4,6 +4,7 @@ using dorbenor.tools.Tools;
 using System;
 using System.Linq;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.WeryfikacjaListaPlacWorker), typeof(ListaPlac))]
 namespace dorbenor.tools.Workers
 {
     /// <summary>

@@ -9,6 +9,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.WydrukSwiadectwWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers;
 
 /// <summary>
@@ -54,7 +55,7 @@ public class WydrukSwiadectwWorker
                     Context = context1,
                     Target = Soneta.Business.UI.ReportTargets.File,
                     OutputFormat = Soneta.Business.UI.ReportFormats.Pdf,
-                    TemplateFileName = executableLocation + "\\Wydruk\\" + nazwaPlikuAspx
+                    TemplateFileName = Path.Combine(executableLocation, "Wydruk", nazwaPlikuAspx)
                 };
                 var nazwaPliku = "_";
                 var dataPlus = prac.Etat.Ubezpieczenia.Emerytalne.Do;
@@ -63,7 +64,7 @@ public class WydrukSwiadectwWorker
                 dataPlus = dataPlus.AddDays(-1);
                 var formularzNazwa = pr.Kod + nazwaPliku + dataPlus + ".pdf";
                 var streamW1 = reportService1.GenerateReport(reportResult1);
-                SaveOnDisk(Path.GetDirectoryName(@params.Plik) + "\\" + formularzNazwa, streamW1);
+                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa), streamW1);
                 var opisFormularza = "";
                 // The first address with any non-empty field is used, in the order correspondence,
                 // residence, registered; otherwise "Brak adresu".
@@ -76,12 +77,12 @@ public class WydrukSwiadectwWorker
                     Context = context1,
                     Target = Soneta.Business.UI.ReportTargets.File,
                     OutputFormat = Soneta.Business.UI.ReportFormats.Pdf,
-                    TemplateFileName = executableLocation + "\\Wydruk\\" + "formularz_pocztowy.aspx"
+                    TemplateFileName = Path.Combine(executableLocation, "Wydruk", "formularz_pocztowy.aspx")
                 };
                 // Both documents share one context, so the postal form sees the same employee and
                 // date.
                 var streamW2 = reportService1.GenerateReport(reportResult2);
-                SaveOnDisk(Path.GetDirectoryName(@params.Plik) + "\\" + formularzNazwa2, streamW2);
+                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa2), streamW2);
             }
         }
         catch (Exception ex)

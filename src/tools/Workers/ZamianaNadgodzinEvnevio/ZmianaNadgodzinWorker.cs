@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Linq;
 
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ZamianaNadgodzinEvnevio.ZmianaNadgodzinWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
 {
     /// <summary>

@@ -5,13 +5,13 @@ namespace dorbenor.tools.Workers.ZamianaStref
     /// </summary>
     public enum DayOfWeek
     {
+        Sobota = 1,
+        Niedziela,
+        Święto,
         Poniedziałek,
         Wtorek,
         Środa,
         Czwartek,
-        Piątek,
-        Sobota,
-        Niedziela,
-        Święto
+        Piątek
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using dorbenor.tools.Utils.StrefyKalend.Dzien;
 using Soneta.Business;
 using Soneta.Core;
 using Soneta.Kadry;

@@ -3,11 +3,11 @@ using System.Linq;
 using Soneta.Business;
 using Soneta.Core;
 using Soneta.Kadry;
-using Soneta.KadryPlace;
 using Soneta.Kalend;
 using Soneta.Types;
 using Soneta.Workflow;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ZamianaStref.ZmianaStrefWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers.ZamianaStref
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using Soneta.Kalend;
-using Soneta.Kalend.KalendModule;
+using static Soneta.Kalend.KalendModule;
 using System.Collections;
 
 namespace dorbenor.tools.Workers.ZamianaStrefNorlador

@@ -4,6 +4,7 @@ using Soneta.Kalend;
 using Soneta.Types;
 using System.Diagnostics;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ZamianaStrefNorlador.ZmianaStrefWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers.ZamianaStrefNorlador
 {
     /// <summary>

@@ -4,6 +4,7 @@ using Soneta.Kadry;
 using Soneta.Types;
 using Soneta.Kalend;
 
+[assembly: Worker(typeof(dorbenor.tools.Workers.ZamianaStrefNorlador.ZmianaStrefWyjscieWorker), typeof(Pracownik))]
 namespace dorbenor.tools.Workers.ZamianaStrefNorlador
 {
     /// <summary>
