@@ -74,7 +74,9 @@ public static class DemoCompany
         firma.Pieczątka.NazwaSkrócona = "DorbeNor Sp. z o.o.";
         firma.AdresSiedziby = new Adres { Ulica = "Złota", NrDomu = "44", KodPocztowyS = "00-120", Miejscowosc = "Warszawa" };
 
-        var lista = s.AddRow(new ListaPlac { Numer = "L/2024/03", MiesiacZUS = new YearMonth(2024, 3), Zatwierdzona = true, Bufor = false });
+        var lista = s.AddRow(new ListaPlac { Numer = "L/2024/03", MiesiacZUS = new YearMonth(2024, 3) });
+        CoreModule.GetInstance(s).DokEwidencji.AddRow(new CoreModule.DokEwidencjiRow { Dokument = lista });
+        (lista.Zatwierdzona, lista.Bufor) = (true, false);
         var zatwierdzenie = new ListaPlacVerification(lista);
         zatwierdzenie.Items.Add(new ListaPlacVerification.Item { Accepted = true, Operator = "Kadrowa", Time = new DateTime(2024, 3, 29, 15, 0, 0) });
         zatwierdzenie.Save();
@@ -160,10 +162,10 @@ public static class DemoCompany
             Adres = new Adres { Ulica = "Piotrkowska", NrDomu = "100", KodPocztowyS = "90-001", Miejscowosc = "Łódź" },
         });
 
-        RachunekBankowyPodmiotu Rachunek(IPodmiotKasowy podmiot, string numer, string swift, string bank) => s.AddRow(new RachunekBankowyPodmiotu
+        RachunekBankowyPodmiotu Rachunek(IPodmiotKasowy podmiot, string numer, string swift, string bank, Adres adres = null) => s.AddRow(new RachunekBankowyPodmiotu
         {
             Podmiot = podmiot,
-            Rachunek = s.AddRow(new RachunekBankowy { Numer = new NumerRachunku(numer), SWIFT = swift, Bank = new Bank { Nazwa = bank, Adres = new Adres { Ulica = "Puławska", NrDomu = "15", KodPocztowyS = "02-515", Miejscowosc = "Warszawa" } } }),
+            Rachunek = s.AddRow(new RachunekBankowy { Numer = new NumerRachunku(numer), SWIFT = swift, Bank = new Bank { Nazwa = bank, Adres = adres ?? new Adres { Ulica = "Puławska", NrDomu = "15", KodPocztowyS = "02-515", Miejscowosc = "Warszawa" } } }),
         });
 
         void Przelew(PrzelewBase przelew, int numer, IPodmiotKasowy podmiot, RachunekBankowyPodmiotu rachunek, decimal kwota, string waluta, bool platnosc)
@@ -185,7 +187,8 @@ public static class DemoCompany
         Przelew(new PrzelewBase { Tytulem1 = "Wynagrodzenie za marzec 2024", Tytulem2 = "Premia kwartalna", KodOplaty = PrzelewWalutowyKodOplaty.SHA }, 2, nowak,
             Rachunek(nowak, "12105000997603123456789123", "", "Bank Spółdzielczy w Żyrardowie"), 4200.50m, "PLN", true);
         Przelew(new PrzelewWalutowy { Tytulem1 = "Faktura 2024/03/17", KodOplaty = PrzelewWalutowyKodOplaty.BEN, EwidencjaSP = eur }, 3, kontrahent,
-            Rachunek(kontrahent, "DE89370400440532013000", "COBADEFFXXX", "Commerzbank"), 1000.00m, "EUR", true);
+            Rachunek(kontrahent, "DE89370400440532013000", "COBADEFFXXX", "Commerzbank",
+                new Adres { Ulica = "Kaiserplatz", NrDomu = "1", KodPocztowyS = "60311", Miejscowosc = "Frankfurt am Main", KodKraju = "DE" }), 1000.00m, "EUR", true);
         Przelew(new PrzelewBase { Tytulem1 = "Faktura FV/12/2024", MPP = true, KodOplaty = PrzelewWalutowyKodOplaty.SHAwBEN }, 4, slusarz,
             Rachunek(slusarz, "PL10105000997603123456789123", "INGBPLPW", "ING Bank Śląski"), 1230.00m, "PLN", true);
         Przelew(new PrzelewBase { Tytulem1 = "Zaliczka", KodOplaty = PrzelewWalutowyKodOplaty.OUR }, 5, wisniewski,
