@@ -21,10 +21,12 @@ public class Host
     public Host()
     {
         Engine = new WorkerEngine(typeof(PasekWyplat).Assembly);
-        Login = Engine.Login(DemoCompany.Create(), "Administrator");
+        Database = DemoCompany.Create();
+        Login = Engine.Login(Database, "Administrator");
     }
 
     public WorkerEngine Engine { get; }
+    public Database Database { get; }
     public Login Login { get; }
 
     /// <summary>Carries out one command; a failure is reported, not thrown.</summary>
