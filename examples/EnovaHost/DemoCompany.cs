@@ -85,7 +85,7 @@ public static class DemoCompany
         s.AddRow(new Wyplata { Numer = "W/2", Pracownik = kowalski, ListaPlac = korekta, Data = new Date(2024, 3, 29) });
         s.AddRow(new Wyplata { Numer = "W/3", Pracownik = wisniewski, ListaPlac = lista, Data = new Date(2024, 3, 29) });
 
-        Przelewy(s, kowalski, nowak, wisniewski);
+        Przelewy(s, kowalski, nowak, wisniewski, zielinska);
         Deklaracje(s, kowalski, nowak, wisniewski);
 
         var wso = s.AddRow(new WFDefinition { Symbol = "WSO", Nazwa = "Wniosek o skorygowanie obecności" });
@@ -141,7 +141,7 @@ public static class DemoCompany
         return pracownik;
     }
 
-    private static void Przelewy(Session s, Pracownik kowalski, Pracownik nowak, Pracownik wisniewski)
+    private static void Przelewy(Session s, Pracownik kowalski, Pracownik nowak, Pracownik wisniewski, Pracownik zielinska)
     {
         var pln = s.AddRow(new EwidencjaSP
         {
@@ -193,6 +193,8 @@ public static class DemoCompany
             Rachunek(slusarz, "PL10105000997603123456789123", "INGBPLPW", "ING Bank Śląski"), 1230.00m, "PLN", true);
         Przelew(new PrzelewBase { Tytulem1 = "Zaliczka", KodOplaty = PrzelewWalutowyKodOplaty.OUR }, 5, wisniewski,
             Rachunek(wisniewski, "PL49102010260000042270209999", "BPKOPLPW", "PKO Bank Polski"), 800.00m, "PLN", false);
+        Przelew(new PrzelewWalutowy { Tytulem1 = "Dieta za delegację", KodOplaty = PrzelewWalutowyKodOplaty.SHA, EwidencjaSP = eur }, 6, zielinska,
+            Rachunek(zielinska, "DE44500105175407324931", "INGDDEFF", "ING-DiBa"), 300.00m, "EUR", true);
     }
 
     private static void Deklaracje(Session s, Pracownik kowalski, Pracownik nowak, Pracownik wisniewski)
