@@ -57,6 +57,18 @@ public class KalendarzTests
     }
 
     [Fact]
+    public void ImportNadgodzin_reads_an_xls_sheet_too()
+    {
+        using var demo = new Demo();
+        var plik = Path.Combine(demo.Folder, "nadgodziny.xls");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Dane", "nadgodziny.xls"), plik);
+
+        demo.Run(@"DorbeNor Tools\Import nadgodzin", $"Plik={plik}");
+
+        Assert.Equal("CP 0:00 2:30", demo.Strefy("001", Marca(4)));
+    }
+
+    [Fact]
     public void ImportNadgodzin_saves_nothing_of_a_file_with_a_failing_row()
     {
         using var demo = new Demo();
