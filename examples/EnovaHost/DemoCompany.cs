@@ -162,9 +162,8 @@ public static class DemoCompany
             Adres = new Adres { Ulica = "Piotrkowska", NrDomu = "100", KodPocztowyS = "90-001", Miejscowosc = "Łódź" },
         });
 
-        RachunekBankowyPodmiotu Rachunek(IPodmiotKasowy podmiot, string numer, string swift, string bank, Adres adres = null) => s.AddRow(new RachunekBankowyPodmiotu
+        RachunekBankowyPodmiotu Rachunek(string numer, string swift, string bank, Adres adres = null) => s.AddRow(new RachunekBankowyPodmiotu
         {
-            Podmiot = podmiot,
             Rachunek = s.AddRow(new RachunekBankowy { Numer = new NumerRachunku(numer), SWIFT = swift, Bank = new Bank { Nazwa = bank, Adres = adres ?? new Adres { Ulica = "Puławska", NrDomu = "15", KodPocztowyS = "02-515", Miejscowosc = "Warszawa" } } }),
         });
 
@@ -183,18 +182,18 @@ public static class DemoCompany
         }
 
         Przelew(new PrzelewBase { Tytulem1 = "Wynagrodzenie za marzec 2024", KodOplaty = PrzelewWalutowyKodOplaty.OUR }, 1, kowalski,
-            Rachunek(kowalski, "PL83102010260000042270201111", "BPKOPLPW", "PKO Bank Polski"), 5000.00m, "PLN", true);
+            Rachunek("PL83102010260000042270201111", "BPKOPLPW", "PKO Bank Polski"), 5000.00m, "PLN", true);
         Przelew(new PrzelewBase { Tytulem1 = "Wynagrodzenie za marzec 2024", Tytulem2 = "Premia kwartalna", KodOplaty = PrzelewWalutowyKodOplaty.SHA }, 2, nowak,
-            Rachunek(nowak, "12105000997603123456789123", "", "Bank Spółdzielczy w Żyrardowie"), 4200.50m, "PLN", true);
+            Rachunek("12105000997603123456789123", "", "Bank Spółdzielczy w Żyrardowie"), 4200.50m, "PLN", true);
         Przelew(new PrzelewWalutowy { Tytulem1 = "Faktura 2024/03/17", KodOplaty = PrzelewWalutowyKodOplaty.BEN, EwidencjaSP = eur }, 3, kontrahent,
-            Rachunek(kontrahent, "DE89370400440532013000", "COBADEFFXXX", "Commerzbank",
+            Rachunek("DE89370400440532013000", "COBADEFFXXX", "Commerzbank",
                 new Adres { Ulica = "Kaiserplatz", NrDomu = "1", KodPocztowyS = "60311", Miejscowosc = "Frankfurt am Main", KodKraju = "DE" }), 1000.00m, "EUR", true);
         Przelew(new PrzelewBase { Tytulem1 = "Faktura FV/12/2024", MPP = true, KodOplaty = PrzelewWalutowyKodOplaty.SHAwBEN }, 4, slusarz,
-            Rachunek(slusarz, "PL10105000997603123456789123", "INGBPLPW", "ING Bank Śląski"), 1230.00m, "PLN", true);
+            Rachunek("PL10105000997603123456789123", "INGBPLPW", "ING Bank Śląski"), 1230.00m, "PLN", true);
         Przelew(new PrzelewBase { Tytulem1 = "Zaliczka", KodOplaty = PrzelewWalutowyKodOplaty.OUR }, 5, wisniewski,
-            Rachunek(wisniewski, "PL49102010260000042270209999", "BPKOPLPW", "PKO Bank Polski"), 800.00m, "PLN", false);
+            Rachunek("PL49102010260000042270209999", "BPKOPLPW", "PKO Bank Polski"), 800.00m, "PLN", false);
         Przelew(new PrzelewWalutowy { Tytulem1 = "Dieta za delegację", KodOplaty = PrzelewWalutowyKodOplaty.SHA, EwidencjaSP = eur }, 6, zielinska,
-            Rachunek(zielinska, "DE44500105175407324931", "INGDDEFF", "ING-DiBa"), 300.00m, "EUR", true);
+            Rachunek("DE44500105175407324931", "INGDDEFF", "ING-DiBa"), 300.00m, "EUR", true);
     }
 
     private static void Deklaracje(Session s, Pracownik kowalski, Pracownik nowak, Pracownik wisniewski)

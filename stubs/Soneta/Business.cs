@@ -425,10 +425,9 @@ namespace Soneta.Business
         }
     }
 
-    public class ContextBase(Context context) : ISessionable
+    public class ContextBase(Context context)
     {
         public Context Context { get; } = context;
-        public Session Session => Context.Session;
     }
 
     public interface INavigatorContext
@@ -498,7 +497,7 @@ namespace Soneta.Business
 
 namespace Soneta.Business.Db
 {
-    public enum FeatureTypeNumber { String, Int, Bool, Date, Time, Reference }
+    public enum FeatureTypeNumber { String, Date, Reference }
 
     [Table("FeatureDefs")]
     public class FeatureDefinition(string tableName) : Row
@@ -510,7 +509,7 @@ namespace Soneta.Business.Db
         public bool History { get; set; }
     }
 
-    public enum AccessRights { FullAccess, ReadOnly, Denied }
+    public enum AccessRights { FullAccess, ReadOnly }
 
     /// <summary>A file attached to a row.</summary>
     [Table("Attachments")]

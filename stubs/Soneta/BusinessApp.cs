@@ -68,11 +68,11 @@ namespace Soneta.Business.App
         public bool Is365 => false;
     }
 
-    public enum _MessageBoxButtons { OK, YesNo }
+    public enum _MessageBoxButtons { YesNo }
 
-    public enum _MessageBoxIcon { None, Question, Information, Warning }
+    public enum _MessageBoxIcon { Question }
 
-    public enum _DialogResult { None, Yes, No, OK }
+    public enum _DialogResult { No, Yes }
 
     public interface IMessageBoxService
     {

@@ -132,7 +132,6 @@ namespace Soneta.Core
     {
         public StrukturaOrganizacyjna Struktura { get; set; }
         public string Nazwa { get; set; }
-        public override string ToString() => Nazwa;
     }
 
     [Table("ElementyStrOrg")]

@@ -1,4 +1,4 @@
-// Stand-in for the host's worker engine (Soneta.Business.App), written for this add-on's example host and tests; not the product.
+// Stand-in for the host's API (Soneta.Business.App: the worker engine), written for this add-on's example host and tests; not the product.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -112,7 +112,6 @@ namespace Soneta.Kadry
 
     public class Ubezpieczenie
     {
-        public Date Od { get; set; } = Date.MinValue;
         public Date Do { get; set; } = Date.MaxValue;
     }
 }

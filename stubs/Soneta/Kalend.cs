@@ -207,7 +207,6 @@ namespace Soneta.Kalend
     /// <summary>What a calculator gives for a day: its definition and the absences that day.</summary>
     public class DzienKalkulatora
     {
-        public Date Data { get; init; }
         public DefinicjaDnia Definicja { get; init; }
         public Nieobecność[] Nieobecności { get; init; }
         public bool NieobecnośćCałyDzień => Nieobecności?.Any(n => n.CałyDzień) == true;
@@ -232,7 +231,7 @@ namespace Soneta.Kalend
                 var definicja = Pracownik.DniPlanu[date]?.Definicja ?? kalendarz?.Dni[date]?.Definicja
                     ?? (wolny ? kalendarz?.DefinicjaWolna : kalendarz?.DefinicjaDnia);
                 var nieobecnosci = Pracownik.Nieobecności.Where(n => n.Okres.Contains(date)).ToArray();
-                return new DzienKalkulatora { Data = date, Definicja = definicja, Nieobecności = nieobecnosci.Length > 0 ? nieobecnosci : null };
+                return new DzienKalkulatora { Definicja = definicja, Nieobecności = nieobecnosci.Length > 0 ? nieobecnosci : null };
             }
         }
     }

@@ -69,10 +69,7 @@ namespace Soneta.Kasa
     public class RachunekBankowy : KasaModule.RachunekBankowyRow { }
 
     [Table("RachunkiBankowePodmiotu")]
-    public class RachunekBankowyPodmiotu : KasaModule.RachunekBankowyPodmiotuRow
-    {
-        public IPodmiotKasowy Podmiot { get; set; }
-    }
+    public class RachunekBankowyPodmiotu : KasaModule.RachunekBankowyPodmiotuRow { }
 
     public class Waluta(string symbol)
     {

@@ -92,7 +92,6 @@ namespace Soneta.Types
         public static readonly Time Zero = new(0, false);
         public static readonly Time Empty = new(0, true);
 
-        public int TotalMinutes => minutes;
         public bool IsEmptyOrZero() => empty || minutes == 0;
         public static bool IsEmptyOrZero(Time time) => time.IsEmptyOrZero();
 
