@@ -456,10 +456,14 @@ namespace Soneta.Business
         void OnDeleted(Row row);
     }
 
-    /// <summary>A named log; its lines go to the console.</summary>
+    /// <summary>A named log; when shown, its lines go to the console.</summary>
     public class Log(string name, bool show)
     {
-        public void WriteLine(string line) => Console.WriteLine($"{name}: {line}");
+        public void WriteLine(string line)
+        {
+            if (show)
+                Console.WriteLine($"{name}: {line}");
+        }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]

@@ -43,8 +43,8 @@ namespace Soneta.Kadry
         public List<Nieobecność> Nieobecności { get; } = [];
         public Nieobecność NieobecnośćWgDaty(Date date) => Nieobecności.FirstOrDefault(n => n.Okres.Contains(date));
 
-        public DniPracownika<DzienPracy> DniPracy => new(this, Query<DzienPracy>(d => d.Pracownik == this));
-        public DniPracownika<DzienPlanu> DniPlanu => new(this, Query<DzienPlanu>(d => d.Pracownik == this));
+        public DniPracownika<DzienPracy> DniPracy => new(Query<DzienPracy>(d => d.Pracownik == this));
+        public DniPracownika<DzienPlanu> DniPlanu => new(Query<DzienPlanu>(d => d.Pracownik == this));
         public CzasyPracownika Czasy => new(this);
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Soneta.Kadry
     }
 
     /// <summary>The employee's days of one kind, by date.</summary>
-    public class DniPracownika<T>(Pracownik pracownik, IEnumerable<T> dni) where T : Row, IDzien
+    public class DniPracownika<T>(IEnumerable<T> dni) where T : Row, IDzien
     {
         public T this[Date date] => dni.FirstOrDefault(d => d.Data == date);
     }
