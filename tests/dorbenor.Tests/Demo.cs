@@ -13,6 +13,7 @@ public sealed class Demo : IDisposable
 {
     private readonly StringWriter output = new();
     private readonly TextWriter console = Console.Out;
+    private readonly TextReader input = Console.In;
 
     public Demo(string odpowiedz = "")
     {
@@ -50,6 +51,7 @@ public sealed class Demo : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        Console.SetIn(input);
         Directory.Delete(Folder, true);
     }
 }
