@@ -27,7 +27,7 @@ public class PrzelewyTests
         var wiersze = tekst.Split(Environment.NewLine);
         Assert.EndsWith("jpm.txt", output);
         Assert.StartsWith($"FH,DORBENORGDFF,{DateTime.Today:yyyyMMdd},", wiersze[0]);
-        Assert.StartsWith("TR,001,20240329,PL,,,83102010260000042270201111,,5000.00,PLN,GIR,01,PRL,19812874,,,Jan Kowalski,,,,,Polna 1,00-950 Warszawa,Warszawa,,,,Wynagrodzenie za marzec 2024,", wiersze[1]);
+        Assert.StartsWith("TR,001,20240329,PL,,,83102010260000042270201111,,5000.00,PLN,GIR,01,PRL,19812874,,,Jan Kowalski,,,,,Polna 1,00-950 Warszawa,Warszawa,,,Wynagrodzenie za marzec 2024,", wiersze[1]);
         Assert.Contains(",Anna Nowak,,,,,Lipowa 7,30-001 Krakow,Krakow,", wiersze[2]);
         Assert.Equal("FT,2,4,9200.50", wiersze[3]);
     }
@@ -52,7 +52,8 @@ public class PrzelewyTests
         Assert.Contains("{1:F0110901014XXXX0001000001}{2:I100BPKOPLPWXXXXN1}{4:", tekst);
         Assert.Contains(":57A:BPKOPLPW", tekst);
         Assert.Contains(":57D:Bank Spoldzielczy w Zyrardowie", tekst);
-        Assert.Contains(":70:Wynagrodzenie za marzec 2024Premia kwartalna", tekst);
+        Assert.Contains(":70:Wynagrodzenie za marzec 2024\r\nPremia kwartalna".ReplaceLineEndings(), tekst);
+        Assert.Contains(":52D:61109010140000071219812874\r\nPLN5000,00\r\n".ReplaceLineEndings(), tekst);
         Assert.Contains(":20:004", tekst);
         Assert.Equal(2, tekst.Split(":71A:OUR").Length - 1);
         Assert.Contains(":71A:SHA", tekst);
@@ -116,7 +117,7 @@ public class PrzelewyTests
     {
         using var demo = new Demo();
 
-        var (output, tekst, _) = Eksport(demo, "FormatPekaoBiznesSerializer", "pekao", "PRZ/1,PRZ/3", 28597);
+        var (output, tekst, _) = Eksport(demo, "FormatPekaoBiznesSerializer", "pekao", "PRZ/1,PRZ/3,PRZ/6", 28597);
 
         Assert.EndsWith("pekao.PLA", output);
         Assert.StartsWith(":01:REF", tekst);
@@ -125,7 +126,8 @@ public class PrzelewyTests
         Assert.Contains("{1:F01WBKPPLPPXXXX0003100003}{2:I100COBADEFFXXXXN1}{4:\r\n:20:PRZ/3".ReplaceLineEndings(), tekst);
         Assert.Contains(":71A:OUR", tekst);
         Assert.Contains(":71A:BEN", tekst);
+        Assert.Contains("EUR300,00\r\n               PL DE".ReplaceLineEndings(), tekst);
         Assert.EndsWith("-}", tekst);
-        Assert.Equal(2, tekst.Split("-}").Length - 1);
+        Assert.Equal(3, tekst.Split("-}").Length - 1);
     }
 }

@@ -118,9 +118,6 @@ public class FormatJpMorganSerializer : FormatEksportuPrzelewówSerializer
         stream.Write(",");
         // Column Z: Adres e-mai
         stream.Write(",");
-        // Writes an extra empty column, so the columns that follow move one place to the right of
-        // their labels.
-        stream.Write(",");
         // Column AA: Platnosc rozbita na 4 pole
         stream.Write(LeftAndClear(p.Tytulem1, 35) + ",");
         // Column AB: „AccountNo”  – numer rachunku pracodawcy - nie jest wymagane przez bank

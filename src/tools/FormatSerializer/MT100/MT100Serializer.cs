@@ -89,9 +89,9 @@ public class MT100Serializer : FormatSwiftMt100Serializer
                          .Numer.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty)
                          + Environment.NewLine);
 
-            // Prints the book amount with the default culture and no separator between symbol and
+            // Prints the book amount with the pl-PL culture and no separator between symbol and
             // value.
-            writer.Write(kwotaKsiegi.Symbol + kwotaKsiegi.Value);
+            writer.Write(kwotaKsiegi.Symbol + kwotaKsiegi.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
         }
 
         // Fourteen spaces plus one more come before the orderer and recipient country codes.
@@ -126,9 +126,9 @@ public class MT100Serializer : FormatSwiftMt100Serializer
                                             przelew.Podmiot.Adres.Linia2));
 
         writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, MaxTitleLength));
-        // A null Tytulem2 throws here. The second title is appended with no separator.
+        // A null Tytulem2 throws here. The second title goes on its own line.
         if (przelew.Tytulem2.Length > 0)
-            writer.Write(LeftAndClear(przelew.Tytulem2, MaxTitleLength));
+            writer.Write(Environment.NewLine + LeftAndClear(przelew.Tytulem2, MaxTitleLength));
 
         if (przelew is PrzelewWalutowy walutowy)
         {

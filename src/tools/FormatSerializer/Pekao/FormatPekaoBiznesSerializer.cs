@@ -96,8 +96,8 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.AdresSiedziby.Linia2, 35));
             writer.Write(ParseHeader("52D") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).Numer.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
             writer.Write(przelew.Kwota.Symbol.ToUpper() + przelew.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
-            // The recipient's country is written twice after 14 spaces of indent.
-            writer.Write(System.Environment.NewLine + new string(' ', 14) + " " + RemovePolishCharacters(((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.Kraj) + " " + RemovePolishCharacters(((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.Kraj));
+            // The orderer's and the recipient's countries after 14 spaces of indent.
+            writer.Write(System.Environment.NewLine + new string(' ', 14) + " " + RemovePolishCharacters(przelew.RachunekZleceniodawcy.Kraj) + " " + RemovePolishCharacters(((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.Kraj));
 
             // A 57A field is used when the recipient's bank has a SWIFT code. Otherwise 57D
             // carries the bank name and address.
