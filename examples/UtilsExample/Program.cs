@@ -14,7 +14,7 @@ using (var writer = new CsvWriter(plik))
 using (var reader = new CsvReader(plik) { Header = HeaderBehavior.Ignore })
 {
     foreach (var row in reader)
-        Console.WriteLine($"wiersz {reader.LineNumber}: {string.Join(" | ", row)} (pensja {row.Get<decimal>(2)})");
+        Console.WriteLine($"wiersz {row.LineNumber}: {string.Join(" | ", row)} (pensja {row.Get<decimal>(2)})");
 }
 
 // Settings in the host's configuration tree.

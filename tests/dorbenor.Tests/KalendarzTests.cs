@@ -73,11 +73,11 @@ public class KalendarzTests
     {
         using var demo = new Demo();
         var plik = demo.Plik("nadgodziny.xlsx", ["Kod", "Od", "Do", "Czas"], ["001", "2024-03-02", "2024-03-10", "2:30"],
-            ["999", "2024-03-02", "2024-03-10", "1:00"]);
+            ["", "2024-03-02", "2024-03-10", "1:00"], ["999", "2024-03-02", "2024-03-10", "1:00"]);
 
         var output = demo.Run(@"DorbeNor Tools\Import nadgodzin", $"Plik={plik}");
 
-        Assert.Contains("Błąd w wierszu 2. Szczegóły Brak pracownika o kodzie 999 w programie!", output);
+        Assert.Contains("Błąd w wierszu 3. Szczegóły Brak pracownika o kodzie 999 w programie!", output);
         Assert.Contains("Dane nie zostały zapisane", output);
         Assert.Equal("", demo.Strefy("001", Marca(4)));
     }
@@ -102,7 +102,7 @@ public class KalendarzTests
 
         var output = demo.Run(@"DorbeNor Tools\Ustaw godzine rozpoczecia pracy", $"Plik={plik}");
 
-        Assert.Equal("PN 7:00 4:00; PN 11:00 0:30; PN 11:30 4:00; CP 16:00 1:00", demo.Strefy("001", Marca(5)));
+        Assert.Equal("PN 7:00 4:00; LB 11:00 0:30; PN 11:30 4:00; CP 16:00 1:00", demo.Strefy("001", Marca(5)));
         Assert.Equal("PN 7:00 4:00", demo.Strefy("003", Marca(5)));
         Assert.Contains("Data: 2024-03-09 - Dzien nie jest dniem pracy", output);
     }

@@ -89,6 +89,7 @@ public class UtilsTests
         Assert.Equal(wiersze, rows.Count);
         Assert.Equal(naglowek, rows[0].IsHeader);
         Assert.Equal(["A1", "12.50"], rows[^1]);
+        Assert.Equal(2, rows[^1].LineNumber);
         Assert.Equal(2, reader.LineNumber);
     }
 

@@ -61,6 +61,35 @@ public class ZamianaStrefTests
     }
 
     [Theory]
+    [InlineData(@"DorbeNor Tools\Zmiana stref - wyjscie prywatne")]
+    [InlineData(@"DorbeNor Tools\NORLADOR\Zmiana stref - wyjscie prywatne")]
+    public void WyjsciePrywatne_converts_no_more_than_the_balance_on_a_day_with_two_WP_zones(string akcja)
+    {
+        using var demo = new Demo();
+        demo.Run("strefa", "001", "2024-03-05", "WP", "10:00", "1:00", "OdGodziny=10:00");
+        demo.Run("strefa", "001", "2024-03-05", "WP", "14:00", "1:00", "OdGodziny=14:00");
+        demo.Run("strefa", "001", "2024-03-20", "OWP", "16:00", "0:30", "OdGodziny=16:00");
+
+        demo.Run(akcja, "Data=2024-03-31", "wybrane=001");
+
+        using var session = demo.Session();
+        var strefy = Demo.Pracownik(session, "001").DniPracy[Marca(5)].Strefy.OrderBy(s => s.Features.GetTime("OdGodziny"));
+        Assert.Equal(["WP 0:30 10:00", "ZWP 0:30 10:30", "ZWP 1:00 14:00"], strefy.Select(s => $"{s.Definicja.Kod} {s.Czas} {s.Features.GetTime("OdGodziny")}"));
+    }
+
+    [Fact]
+    public void Norlador_wyjscie_prywatne_converts_nothing_when_more_was_worked_off()
+    {
+        using var demo = new Demo();
+        demo.Run("strefa", "001", "2024-03-05", "WP", "10:00", "1:00", "OdGodziny=10:00");
+        demo.Run("strefa", "001", "2024-03-20", "OWP", "16:00", "2:00", "OdGodziny=16:00");
+
+        demo.Run(@"DorbeNor Tools\NORLADOR\Zmiana stref - wyjscie prywatne", "Data=2024-03-31", "wybrane=001");
+
+        Assert.Equal("WP 10:00 1:00", demo.Strefy("001", Marca(5)));
+    }
+
+    [Theory]
     [InlineData(@"DorbeNor Tools\Zmiana stref - nadgodziny")]
     [InlineData(@"DorbeNor Tools\Zmiana stref - wyjscie prywatne")]
     public void An_open_WSO_in_the_period_leaves_the_employee_unchanged(string akcja)

@@ -82,11 +82,13 @@ public class ImportNadgodzin
 
                             try
                             {
-                                // Rows with an empty code are skipped without advancing
-                                // ordinalNumber, so later error messages report row numbers
-                                // shifted by the rows skipped this way.
+                                // Rows with an empty code are skipped; ordinalNumber still
+                                // advances, so later error messages name the right row.
                                 if (string.IsNullOrEmpty(row[0].ToString()))
+                                {
+                                    ordinalNumber++;
                                     continue;
+                                }
                                 var pracownik = kadryModul.Pracownicy.WgKodu[row[0].ToString()] ??
                                                 throw new Exception($"Brak pracownika o kodzie {row[0]} w programie!");
                                 var dataOD = DateTime.Parse(row[1].ToString());

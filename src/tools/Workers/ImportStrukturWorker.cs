@@ -201,7 +201,7 @@ namespace dorbenor.tools.Workers
                for(int i=0; i<rows.Length; i++)
                {
                   var row=rows[i];
-                  Trace.WriteLine(new Percent((i+ decimal.One/rows.Length)/100), "Progress");
+                  Trace.WriteLine(new Percent((i+ decimal.One)/rows.Length), "Progress");
 
                   // Searches every sub-element of the structure for one coded with the manager's
                   // code. A new pair is created only when none exists.

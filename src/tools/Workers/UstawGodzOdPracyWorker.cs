@@ -118,8 +118,7 @@ namespace dorbenor.tools.Workers
                                 dzienPracy = new DzienPracy(p, g.Data);
                                 moduleKalend.DniPracy.AddRow(dzienPracy);
                             }
-                            // Every new zone uses the PN definition, the middle one too, so the
-                            // break becomes worked time in the rebuilt day.
+                            // The worked zones use the PN definition, the break in the middle LB.
                             var definicjaStrefy = moduleKalend.DefinicjeStref.WgKodu["PN"].FirstOrDefault();
 
                             // With a break, the day becomes three consecutive zones: half the
@@ -136,7 +135,7 @@ namespace dorbenor.tools.Workers
 
                                 StrefaPracy sp = new StrefaPracy(dzienPracy);
                                 moduleKalend.StrefyPracy.AddRow(sp);
-                                sp.Definicja = definicjaStrefy;
+                                sp.Definicja = moduleKalend.DefinicjeStref.WgKodu["LB"].FirstOrDefault();
                                 // Each zone starts where the one before it ends, so the three must
                                 // be built in this order.
                                 sp.Praca.OdGodziny = sp1.Praca.DoGodziny;

@@ -125,13 +125,14 @@ namespace dorbenor.tools.Workers.ZamianaStref
 
             foreach (StrefaPracy srWyjscPr in sp)
             {
-                if (srWyjscPr.Definicja.Kod == StrefaWyjsciePrywatneKod)
+                if (srWyjscPr.Definicja.Kod == StrefaWyjsciePrywatneKod && CzyJestCzasDoZmiany(czas))
                 {
-                    // The value of czas stays the same for every zone of the day. With two WP
-                    // zones of 1:00 and 2:00 remaining, both are converted in full, which is 3:00.
+                    // czas is lowered by what each zone converts, so a later WP zone of the day is
+                    // tested against what is left, and none once it is used up.
                     if (czas >= srWyjscPr.Czas)
                     {
                         zamieniony = zamieniony + ZmienDefinicje(srWyjscPr, defOwp, log);
+                        czas = czas - srWyjscPr.Czas;
                     }
                     else if (czas < srWyjscPr.Czas)
                     {
@@ -145,6 +146,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         Time odGodziny = srWyjscPr.Features.GetTime(CechaOdGodziny) + czasSumaOdPrzeniesionej;
 
                         zamieniony = zamieniony + DodajStrefe(dzienPracy, defOwp, odGodziny, czas, log);
+                        czas = Time.Zero;
                     }
                 }
             }

@@ -59,9 +59,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
             int i = 0;
             foreach (Pracownik kpr in Pracownicy)
             {
-                // The progress text uses the index, which stays in step with kpr only while no
-                // employee is skipped by continue.
-                System.Diagnostics.Trace.Write("Przetwarzany pracownik: " + Pracownicy[i], "Progress");
+                System.Diagnostics.Trace.Write("Przetwarzany pracownik: " + kpr, "Progress");
                 var context = Context.Clone(kpr.Session);
 
                 using (Session session = context.Login.CreateSession(false, false))
@@ -78,7 +76,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         mainLog.WriteLine("Okres rozliczeniowy: " + okres);
 
                         // Leaves the first session without saving when any open WSO overlaps the
-                        // period. The recalculation session below still runs for that employee.
+                        // period, and skips the recalculation session below for that employee.
                         if (!CzyZatwierdzoneWsoOkresWgWorkflow(okres, pracownik, mainLog))
                             continue;
 

@@ -59,9 +59,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
             int i = 0;
             foreach (Pracownik kpr in Pracownicy)
             {
-                // The progress label indexes Pracownicy by i, which is incremented only at the end
-                // of the loop body. After a continue the label and the employee no longer match.
-                System.Diagnostics.Trace.Write("Przetwarzany pracownik: " + Pracownicy[i], "Progress");
+                System.Diagnostics.Trace.Write("Przetwarzany pracownik: " + kpr, "Progress");
                 var context = Context.Clone(kpr.Session);
 
                 using (Session session = context.Login.CreateSession(false, false))
@@ -78,7 +76,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
 
 
                         // An open WSO overlapping the period skips the conversion and the save of
-                        // this session. The recalculation session still runs for the employee.
+                        // this session, and the recalculation session for the employee too.
                         if (!CzyZatwierdzoneWsoOkresWgWorkflow(okres, pracownik, mainLog))
                             continue;
                         

@@ -69,8 +69,8 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
 
                 foreach (DzienPracy dzienPracy in dniPracy)
                 {
-                    // The loop stops only when the balance is exactly zero, so a negative balance
-                    // (more OWP than WP) does not stop it.
+                    // The loop stops once no positive balance is left, a negative one (more OWP
+                    // than WP) included.
                     if (!CzyJestCzasDoZmiany(doZmiany))
                     {
                         break; // nie ma czasu do zmiany wychodzę z pętli
@@ -128,13 +128,14 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
 
             foreach (StrefaPracy strefaPracy in strefy)
             {
-                // czas is not lowered inside this loop, so each later WP zone on the same day is
-                // tested against the same full amount.
-                if (strefaPracy.Definicja.Kod == StrefaWyjsciePrywatneKod)
+                // czas is lowered by what each zone swaps, so a later WP zone on the same day is
+                // tested against what is left, and none once it is used up.
+                if (strefaPracy.Definicja.Kod == StrefaWyjsciePrywatneKod && CzyJestCzasDoZmiany(czas))
                 {
                     if (czas >= strefaPracy.Czas)
                     {
                         zamieniony += ZmienDefinicje(strefaPracy, defOwp, log); // strefa cała idzie do przeniesienia
+                        czas -= strefaPracy.Czas;
                     }
                     else
                     {
@@ -151,6 +152,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
                         var odGodziny = strefaPracy.Features.GetTime(CechaOdGodziny) + doZmiany;
                         //zamieniona część strefy
                         zamieniony += DodajStrefe(dzienPracy, defOwp, odGodziny, czas, log);
+                        czas = Time.Zero;
                     }
                 } 
             }
@@ -219,11 +221,11 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
             doZmianyCzas = doZmianyCzas - wyliczonyCzas;
         }
         /// <summary>
-        /// True for any non-zero balance, negative included.
+        /// True for a positive balance only.
         /// </summary>
         private static bool CzyJestCzasDoZmiany(Time czas)
         {
-            return czas != Time.Zero; 
+            return czas > Time.Zero; 
         }
 
         private static Time SumujStrefyDniaPracy(DzienPracy dzienPracy, string kodStrefy)

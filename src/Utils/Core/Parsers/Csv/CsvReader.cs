@@ -68,6 +68,7 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
 
                 Current = [];
                 reader.LineNumber++;
+                Current.LineNumber = reader.LineNumber;
 
                 var values = line.Split(reader.Delimiter);
 
