@@ -131,6 +131,9 @@ public class Host
     public void Dump()
     {
         using var session = Login.CreateSession(false, false);
+        Console.WriteLine("=== Definicje cech");
+        foreach (var d in BusinessModule.GetInstance(session).FeatureDefs)
+            Console.WriteLine($"{d.TableName}: {d.Name} ({d.TypeNumber})");
         Console.WriteLine("=== Pracownicy");
         foreach (var p in KadryModule.GetInstance(session).Pracownicy)
         {

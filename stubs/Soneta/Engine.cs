@@ -44,7 +44,8 @@ namespace Soneta.Business.App
         /// <summary>
         /// Runs the action with the caption on the session. Arguments are Name=Value: wybrane=code,code chooses the rows of the
         /// worker's target type; a name of the worker's own [Context] property sets it (Okres=2024-03-01..2024-03-31); other names
-        /// fill its params class. Gives back what the action returns.
+        /// fill its params class. A worker whose [Context] takes a single row of its target type runs once for each chosen row;
+        /// IsVisible is asked once, on the whole selection. Gives back what the (last) action returns.
         /// </summary>
         public object Run(Session session, string caption, params string[] arguments)
         {
@@ -59,24 +60,31 @@ namespace Soneta.Business.App
                 ? codes.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => FindRow(session, registration.DataType, c)).ToArray()
                 : [];
 
-            var context = new Context(session);
-            context.Set(typeof(INavigatorContext), new NavigatorContext(selected), false);
-            if (selected.Length > 0)
-                context.Set(selected[0]);
-
-            var worker = Activator.CreateInstance(registration.WorkerType);
-            foreach (var property in registration.WorkerType.GetProperties().Where(p => p.IsDefined(typeof(ContextAttribute))))
-            {
-                property.SetValue(worker, values.TryGetValue(property.Name, out var own)
-                    ? Convert(session, own, property.PropertyType)
-                    : Resolve(context, property.PropertyType, selected, values));
-            }
-
+            var properties = registration.WorkerType.GetProperties().Where(p => p.IsDefined(typeof(ContextAttribute))).ToArray();
+            var perRow = properties.Any(p => p.PropertyType == registration.DataType);
             var isVisible = registration.WorkerType.GetMethod("IsVisible" + action.Name);
-            if (isVisible != null && !(bool)Invoke(isVisible, worker, isVisible.GetParameters().Select(p => Resolve(context, p.ParameterType, selected, values)).ToArray()))
-                throw new InvalidOperationException($"Akcja \"{caption}\" nie jest dostępna dla wybranych wierszy");
+            object result = null;
+            for (var i = 0; i < (perRow ? Math.Max(selected.Length, 1) : 1); i++)
+            {
+                var context = new Context(session);
+                context.Set(typeof(INavigatorContext), new NavigatorContext(selected), false);
+                if (selected.Length > 0)
+                    context.Set(selected[i]);
 
-            return Invoke(action, worker, []);
+                var worker = Activator.CreateInstance(registration.WorkerType);
+                foreach (var property in properties)
+                {
+                    property.SetValue(worker, values.TryGetValue(property.Name, out var own)
+                        ? Convert(session, own, property.PropertyType)
+                        : Resolve(context, property.PropertyType, selected, values));
+                }
+
+                if (i == 0 && isVisible != null && !(bool)Invoke(isVisible, worker, isVisible.GetParameters().Select(p => Resolve(context, p.ParameterType, selected, values)).ToArray()))
+                    throw new InvalidOperationException($"Akcja \"{caption}\" nie jest dostępna dla wybranych wierszy");
+
+                result = Invoke(action, worker, []);
+            }
+            return result;
         }
 
         private static object Invoke(MethodInfo method, object target, object[] arguments)

@@ -165,8 +165,30 @@ namespace Soneta.Kalend
     [Table("DniKalendarza")]
     public abstract class DzienKalendarzaBase : Row, IDzien
     {
+        private DefinicjaDnia definicja;
+
         public Date Data { get; protected init; }
-        public DefinicjaDnia Definicja { get; set; }
+
+        /// <summary>Set on a day already added, it gives the day the definition's zones in place of its own.</summary>
+        public DefinicjaDnia Definicja
+        {
+            get => definicja;
+            set
+            {
+                definicja = value;
+                if (ID == 0 || value == null)
+                    return;
+                foreach (var strefa in Strefy.ToList())
+                    strefa.Delete();
+                foreach (var wzor in value.Strefy)
+                {
+                    var strefa = Session.AddRow(new StrefaKalendarza(this) { Definicja = wzor.Definicja });
+                    strefa.Praca.OdGodziny = wzor.OdGodziny;
+                    strefa.Praca.Czas = wzor.Czas;
+                }
+            }
+        }
+
         public SubTable<StrefaKalendarza> Strefy => Query<StrefaKalendarza>(s => s.Dzien == this);
         public CzasStrefy Praca => StrefaDnia.CzasDnia(Strefy);
         public Time OdGodziny => Praca.OdGodziny;

@@ -79,7 +79,7 @@ namespace Soneta.Types
     }
 
     /// <summary>
-    /// A time of day or a length of time, in minutes. Empty is no value and stands below every other time.
+    /// A time of day or a length of time, in minutes. Empty is no value (IsEmptyOrZero, printed blank) and compares as a zero length.
     /// </summary>
     public readonly struct Time : IComparable, IComparable<Time>, IEquatable<Time>
     {
@@ -107,11 +107,11 @@ namespace Soneta.Types
         public static bool operator <=(Time a, Time b) => a.CompareTo(b) <= 0;
         public static bool operator >=(Time a, Time b) => a.CompareTo(b) >= 0;
 
-        public int CompareTo(Time other) => empty || other.empty ? (empty ? 0 : 1) - (other.empty ? 0 : 1) : minutes.CompareTo(other.minutes);
+        public int CompareTo(Time other) => minutes.CompareTo(other.minutes);
         public int CompareTo(object obj) => obj is Time t ? CompareTo(t) : 1;
         public bool Equals(Time other) => CompareTo(other) == 0;
         public override bool Equals(object obj) => obj is Time t && Equals(t);
-        public override int GetHashCode() => empty ? -1 : minutes;
+        public override int GetHashCode() => minutes;
         public override string ToString() => empty ? "" : $"{(minutes < 0 ? "-" : "")}{Math.Abs(minutes) / 60}:{Math.Abs(minutes) % 60:D2}";
     }
 

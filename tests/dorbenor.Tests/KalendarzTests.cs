@@ -46,13 +46,15 @@ public class KalendarzTests
     {
         using var demo = new Demo();
         var plik = demo.Plik("nadgodziny.xlsx", ["Kod", "Od", "Do", "Czas"], ["001", "2024-03-02", "2024-03-10", "2:30"],
-            ["002", "2024-03-02", "2024-03-10", "1:15"], ["003", "2024-03-02", "2024-03-10", "0:75"]);
+            ["002", "2024-03-02", "2024-03-10", "1:15"], ["003", "2024-03-02", "2024-03-10", "0:75"], ["004", "2024-03-02", "2024-03-10", "0:00"]);
 
         var output = demo.Run(@"DorbeNor Tools\Import nadgodzin", $"Plik={plik}");
 
-        Assert.Equal("CP 0:00 2:30", demo.Strefy("001", Marca(4)));
+        Assert.Equal("CP 0:00 2:30; PN 8:00 4:00; LB 12:00 0:30; PN 12:30 4:00", demo.Strefy("001", Marca(4)));
         Assert.Equal("CP 0:00 1:15; PN 7:00 4:00; LB 11:00 0:30; PN 11:30 4:00", demo.Strefy("002", Marca(4)));
         Assert.Contains("U pracownika o kodzie: 003, wartość czasu jest niepoprawina", output);
+        Assert.Contains("U pracownika o kodzie: 004, nadgodziny nie zostały zaimportowane", output);
+        Assert.Equal("", demo.Strefy("004", Marca(4)));
         Assert.Contains("Zakończono wczytywanie danych", output);
     }
 
@@ -65,7 +67,7 @@ public class KalendarzTests
 
         demo.Run(@"DorbeNor Tools\Import nadgodzin", $"Plik={plik}");
 
-        Assert.Equal("CP 0:00 2:30", demo.Strefy("001", Marca(4)));
+        Assert.Equal("CP 0:00 2:30; PN 8:00 4:00; LB 12:00 0:30; PN 12:30 4:00", demo.Strefy("001", Marca(4)));
     }
 
     [Fact]
@@ -113,14 +115,14 @@ public class KalendarzTests
         using var demo = new Demo();
         demo.Run("strefa", "002", "2024-03-07", "PN", "7:00", "8:00");
 
-        var output = demo.Run(@"DorbeNor Tools\Usuń strefe LB", "wybrane=002", "Okres=2024-03-01..2024-03-09");
+        var output = demo.Run(@"DorbeNor Tools\Usuń strefe LB", "wybrane=002,004", "Okres=2024-03-01..2024-03-09");
 
         using var session = demo.Session();
-        var pracownik = Demo.Pracownik(session, "002");
-        string Plan(int dzien) => string.Join("; ", pracownik.DniPlanu[Marca(dzien)].Strefy.Select(s => $"{s.Definicja.Kod} {s.OdGodziny} {s.Czas}"));
-        Assert.Equal("PN 8:00 8:00", Plan(1));
-        Assert.Equal("PN 7:00 8:00", Plan(4));
-        Assert.Equal("PN 7:00 4:00; LB 11:00 0:30; PN 11:30 4:00", Plan(7));
+        string Plan(string kod, int dzien) => string.Join("; ", Demo.Pracownik(session, kod).DniPlanu[Marca(dzien)].Strefy.Select(s => $"{s.Definicja.Kod} {s.OdGodziny} {s.Czas}"));
+        Assert.Equal("PN 8:00 8:00", Plan("002", 1));
+        Assert.Equal("PN 7:00 8:00", Plan("002", 4));
+        Assert.Equal("PN 7:00 4:00; LB 11:00 0:30; PN 11:30 4:00", Plan("002", 7));
+        Assert.Equal("PN 8:00 8:00", Plan("004", 7));
         Assert.Contains("W dniu 2024-03-07 dzien planu nie zosta zmieniony, dzien pracy jest stworzony", output);
         Assert.Contains("W dniu 2024-03-09 dzien planu nie zosta zmieniony, dzien pracy nie jest dniem pracy", output);
     }
