@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Text;
+using Soneta.Core;
 using Soneta.Kasa;
 using Xunit;
 
@@ -21,8 +23,12 @@ public class PrzelewyTests
     public void JpMorgan_writes_a_payroll_row_per_transfer_between_header_and_trailer()
     {
         using var demo = new Demo();
+        var kultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pl-PL");
 
         var (output, tekst, _) = Eksport(demo, "FormatJpMorganSerializer", "jpm", "PRZ/1,PRZ/2", 1250);
+
+        CultureInfo.CurrentCulture = kultura;
 
         var wiersze = tekst.Split(Environment.NewLine);
         Assert.EndsWith("jpm.txt", output);
@@ -44,10 +50,10 @@ public class PrzelewyTests
     {
         using var demo = new Demo();
 
-        var (output, tekst, _) = Eksport(demo, "MT100Serializer", "mt100", "PRZ/1,PRZ/2,PRZ/6", 437);
+        var (output, tekst, _) = Eksport(demo, "MT100Serializer", "mt100", "PRZ/1,PRZ/2,PRZ/4,PRZ/6", 437);
 
         Assert.EndsWith("mt100.PLA", output);
-        Assert.StartsWith(":01:Referencje\r\n:02:5000,00\r\n:03:1\r\n:04:WBKPPLPP\r\n:05:DorbeNor Sp. z o.o.\r\nZlota 44\r\n00-120 Warszawa\r\n:07:mt100.PLA".ReplaceLineEndings(), tekst);
+        Assert.StartsWith(":01:Referencje\r\n:02:10730,50\r\n:03:4\r\n:04:WBKPPLPP\r\n:05:DorbeNor Sp. z o.o.\r\nZlota 44\r\n00-120 Warszawa\r\n:07:mt100.PLA".ReplaceLineEndings(), tekst);
         Assert.Single(tekst.Split(":01:"), s => s.Length > 0);
         Assert.Contains("{1:F0110901014XXXX0001000001}{2:I100BPKOPLPWXXXXN1}{4:", tekst);
         Assert.Contains(":57A:BPKOPLPW", tekst);
@@ -55,7 +61,9 @@ public class PrzelewyTests
         Assert.Contains(":70:Wynagrodzenie za marzec 2024\r\nPremia kwartalna".ReplaceLineEndings(), tekst);
         Assert.Contains(":52D:61109010140000071219812874\r\nPLN5000,00\r\n".ReplaceLineEndings(), tekst);
         Assert.Contains(":20:004", tekst);
-        Assert.Equal(2, tekst.Split(":71A:OUR").Length - 1);
+        Assert.Contains(":20:PRZ/4", tekst);
+        Assert.Contains("\r\nSlusarz Lodz Sp. z o.o.\r\nPiotrkowska 100 90-001 Lodz\r\n".ReplaceLineEndings(), tekst);
+        Assert.Equal(3, tekst.Split(":71A:OUR").Length - 1);
         Assert.Contains(":71A:SHA", tekst);
     }
 
@@ -88,6 +96,8 @@ public class PrzelewyTests
     public void MT103_takes_the_charge_account_from_the_charge_code()
     {
         using var demo = new Demo();
+        using (var session = demo.Session())
+            ((Kontrahent)session.Tables[typeof(PrzelewBase)].Cast<PrzelewBase>().Single(p => p.Numer.Numer == 3).Podmiot).Nazwa = "Müller Maschinen GmbH Werkzeugbau und Service";
 
         var (output, tekst, _) = Eksport(demo, "FormatMT103CustomSerializer", "mt103", "PRZ/1,PRZ/2,PRZ/3,PRZ/4", 28597);
 
@@ -99,6 +109,7 @@ public class PrzelewyTests
         Assert.Contains(":71A:BEN\r\n:72:89370400440532013000".ReplaceLineEndings(), bloki[3]);
         Assert.DoesNotContain("TKDW", bloki[3]);
         Assert.Contains("Hauptstra?e 5", bloki[3]);
+        Assert.Contains("\r\nMuller Maschinen GmbH Werkzeugbau u\r\n".ReplaceLineEndings(), bloki[3]);
         Assert.Contains(":71A:BEN\r\n:72:10105000997603123456789123\r\nTKDW".ReplaceLineEndings(), bloki[4]);
     }
 
@@ -121,7 +132,7 @@ public class PrzelewyTests
 
         Assert.EndsWith("pekao.PLA", output);
         Assert.StartsWith(":01:REF", tekst);
-        Assert.Contains(":02:5000,00\r\n:03:1\r\n:04:WBKPPLPP".ReplaceLineEndings(), tekst);
+        Assert.Contains(":02:6300,00\r\n:03:3\r\n:04:WBKPPLPP".ReplaceLineEndings(), tekst);
         Assert.Contains("{1:F01WBKPPLPPXXXX0001100001}{2:I100BPKOPLPWXXXXN1}{4:\r\n:20:001".ReplaceLineEndings(), tekst);
         Assert.Contains("{1:F01WBKPPLPPXXXX0003100003}{2:I100COBADEFFXXXXN1}{4:\r\n:20:PRZ/3".ReplaceLineEndings(), tekst);
         Assert.Contains(":71A:OUR", tekst);

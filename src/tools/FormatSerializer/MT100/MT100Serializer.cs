@@ -18,16 +18,21 @@ public class MT100Serializer : FormatSwiftMt100Serializer
     /// </summary>
     private bool _writerHeader = true;
 
+    private IEnumerable<PrzelewBase> _przelewy = [];
+
     private const int MaxTitleLength = 100;
 
     public override Type ParametersType => typeof(MT100Parametry);
 
     /// <summary>
-    /// Header and footer objects are ignored; the file header is built from the first transfer
-    /// instead.
+    /// The footer object is ignored; the header object only hands over the batch for the file
+    /// header's total and count, and the header is written before the first transfer.
     /// </summary>
     protected override void Serialize(TextWriter writer, ParametryEksportuPrzelewów prms, object? value)
     {
+        if (value is InformacjaOPrzelewach.Nagłówek naglowek)
+            _przelewy = naglowek.Przelewy;
+
         if (value is not PrzelewBase przelew)
         {
             return;
@@ -47,10 +52,10 @@ public class MT100Serializer : FormatSwiftMt100Serializer
         // TrimStart removes the leading newline from ParseHeader, so the file does not begin with
         // a blank line.
         writer.Write((ParseHeader("01") + "Referencje").TrimStart());
-        // Field 02 holds the first transfer's amount, not the batch total.
-        writer.Write(ParseHeader("02") + LeftAndClear(p.Kwota.Value.ToString(CultureInfo
+        // Field 02 holds the batch total and field 03 the number of transfers.
+        writer.Write(ParseHeader("02") + LeftAndClear(_przelewy.Sum(x => x.Kwota.Value).ToString(CultureInfo
             .GetCultureInfo("pl-PL")), 17));
-        writer.Write(ParseHeader("03") + "1");
+        writer.Write(ParseHeader("03") + _przelewy.Count());
         writer.Write(ParseHeader("04") +
                      ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek).SWIFT);
         writer.Write(ParseHeader("05") + LeftAndClear(p.GetInstance().Config.Firma.Pieczątka.NazwaSkrócona, 35));
@@ -69,9 +74,8 @@ public class MT100Serializer : FormatSwiftMt100Serializer
         if (przelew.Pozycje.First().DokPrzelew is Platnosc platnosc)
         {
             var kwotaKsiegi = platnosc.KwotaKsiegi;
-            // The reference is the employee code. A subject that is not a Pracownik gives null
-            // here, and LeftAndClear then throws.
-            writer.Write(ParseHeader("20") + LeftAndClear((przelew.Podmiot as Pracownik)?.Kod, 16));
+            // The reference is the employee code, or the transfer number for another subject.
+            writer.Write(ParseHeader("20") + LeftAndClear((przelew.Podmiot as Pracownik)?.Kod ?? przelew.Numer.ToString(), 16));
             writer.Write(ParseHeader("32A") + przelew.Data.ToString("yyMMdd") + przelew.Kwota.Symbol.ToUpper() +
                          przelew.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
 
@@ -119,11 +123,11 @@ public class MT100Serializer : FormatSwiftMt100Serializer
                      przelew.RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty)
                      .Replace(" ", string.Empty) + Environment.NewLine);
 
-        writer.Write(RemovePolishCharacters(przelew.Podmiot.Nazwa)
+        writer.Write(LeftAndClear(przelew.Podmiot.Nazwa, 35)
                      + Environment.NewLine);
 
-        writer.Write(RemovePolishCharacters(przelew.Podmiot.Adres.Linia1 + " " +
-                                            przelew.Podmiot.Adres.Linia2));
+        writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia1 + " " +
+                                            przelew.Podmiot.Adres.Linia2, 35));
 
         writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, MaxTitleLength));
         // A null Tytulem2 throws here. The second title goes on its own line.
@@ -155,7 +159,9 @@ public class MT100Serializer : FormatSwiftMt100Serializer
         [
             Tuple.Create('ą', 'a'), Tuple.Create('ę', 'e'), Tuple.Create('ć', 'c'), Tuple.Create('ł', 'l'),
             Tuple.Create('ń', 'n'), Tuple.Create('ó', 'o'), Tuple.Create('ś', 's'), Tuple.Create('ż', 'z'),
-            Tuple.Create('ź', 'z')
+            Tuple.Create('ź', 'z'), Tuple.Create('Ą', 'A'), Tuple.Create('Ę', 'E'), Tuple.Create('Ć', 'C'),
+            Tuple.Create('Ł', 'L'), Tuple.Create('Ń', 'N'), Tuple.Create('Ó', 'O'), Tuple.Create('Ś', 'S'),
+            Tuple.Create('Ż', 'Z'), Tuple.Create('Ź', 'Z')
         ];
 
         foreach (var replacement in replacements)

@@ -87,9 +87,8 @@ public class FormatMT101Serializer : FormatEksportuPrzelewówSerializer
 
         writer.Write(Environment.NewLine + LeftAndClear(przelew.GetInstance().Config.Firma.AdresSiedziby.Linia1, 35));
 
-        // The //PL suffix is added before the 35-character cut, so a long second address line
-        // loses the country code.
-        writer.Write(Environment.NewLine + LeftAndClear(przelew.GetInstance().Config.Firma.AdresSiedziby.Linia2 + "//PL", 35));
+        // The line is cut to 31 characters before the //PL suffix, so the country code always fits.
+        writer.Write(Environment.NewLine + LeftAndClear(przelew.GetInstance().Config.Firma.AdresSiedziby.Linia2, 31) + "//PL");
 
         // The date is written as yyMMdd, for example 2024-03-05 becomes 240305.
         writer.Write(ParseHeader("30") + przelew.Data.ToString("yyMMdd"));
@@ -100,9 +99,9 @@ public class FormatMT101Serializer : FormatEksportuPrzelewówSerializer
         writer.Write(ParseHeader("23E") + (przelew.IsMPP() ? "OTHR/VAT53" : "OTHR/DMST"));
 
         // Amounts use the Polish culture, so the decimal separator is a comma: 1234.5 PLN becomes
-        // PLN1234,50. Under the "##.00" format, 0.5 becomes ",50" with no leading zero.
+        // PLN1234,50, and 0.5 becomes 0,50.
         writer.Write(ParseHeader("32B") + przelew.Kwota.Symbol.ToUpper()
-                                        + przelew.Kwota.Value.ToString("##.00",
+                                        + przelew.Kwota.Value.ToString("0.00",
                                             System.Globalization.CultureInfo.GetCultureInfo("pl-PL")));
 
         // A missing recipient country is treated as foreign, and the bank name and address are

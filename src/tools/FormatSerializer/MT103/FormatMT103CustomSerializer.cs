@@ -99,10 +99,10 @@ namespace dorbenor.tools.FormatSerializer.MT103
             }
 
             writer.Write(ParseHeader("59") + "/" + ((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Nazwa) + System.Environment.NewLine);
+            writer.Write(LeftAndClear(przelew.Podmiot.Nazwa, 35) + System.Environment.NewLine);
             writer.Write(string.Empty + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Adres.Linia1) + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Adres.Linia2));
+            writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia1, 35) + System.Environment.NewLine);
+            writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia2, 35));
             writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, 35) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Tytulem2, 35) + System.Environment.NewLine);
             writer.Write(System.Environment.NewLine);

@@ -20,10 +20,12 @@ namespace dorbenor.tools.FormatSerializer.Pekao
         /// </summary>
         private bool _writerHeader = true;
 
+        private IEnumerable<PrzelewBase> _przelewy = [];
+
         public override Type ParametersType { get => typeof(ParametryPekaoBiznes); }
 
         /// <summary>
-        /// Handles lowercase letters only. Uppercase Polish letters pass through unchanged.
+        /// Maps both lowercase and uppercase Polish letters.
         /// </summary>
         private static string RemovePolishCharacters(string input)
         {
@@ -31,7 +33,10 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             {
                 Tuple.Create('ą', 'a'), Tuple.Create('ę', 'e'), Tuple.Create('ć', 'c'),
                 Tuple.Create('ł', 'l'), Tuple.Create('ń', 'n'), Tuple.Create('ó', 'o'),
-                Tuple.Create('ś', 's'), Tuple.Create('ż', 'z'), Tuple.Create('ź', 'z')
+                Tuple.Create('ś', 's'), Tuple.Create('ż', 'z'), Tuple.Create('ź', 'z'),
+                Tuple.Create('Ą', 'A'), Tuple.Create('Ę', 'E'), Tuple.Create('Ć', 'C'),
+                Tuple.Create('Ł', 'L'), Tuple.Create('Ń', 'N'), Tuple.Create('Ó', 'O'),
+                Tuple.Create('Ś', 'S'), Tuple.Create('Ż', 'Z'), Tuple.Create('Ź', 'Z')
             };
             foreach (var pair in polishCharMap)
                 input = input.Replace(pair.Item1, pair.Item2);
@@ -40,6 +45,7 @@ namespace dorbenor.tools.FormatSerializer.Pekao
 
         protected override void Serialize(TextWriter stream, ParametryEksportuPrzelewów stdp, object value)
         {
+            if (value is InformacjaOPrzelewach.Nagłówek naglowek) _przelewy = naglowek.Przelewy;
             if (!(value is PrzelewBase p)) return;
             if (_writerHeader)
             {
@@ -54,10 +60,10 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             // TrimStart drops the leading newline, so the file does not begin with a blank line.
             // The reference is the low 32 bits of the tick count, which can be negative.
             writer.Write(ParseHeader("01").TrimStart(System.Environment.NewLine.ToCharArray()) + LeftAndClear($"REF{(int)DateTime.Now.Ticks}", 16));
-            // The header amount is taken from the first transfer only and uses the pl-PL format,
-            // with a comma as the decimal separator.
-            writer.Write(ParseHeader("02") + LeftAndClear($"{p.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL"))}", 17));
-            writer.Write(ParseHeader("03") + "1");
+            // The header amount is the total of the batch's transfers and uses the pl-PL format,
+            // with a comma as the decimal separator; field 03 is their number.
+            writer.Write(ParseHeader("02") + LeftAndClear($"{_przelewy.Sum(x => x.Kwota.Value).ToString(CultureInfo.GetCultureInfo("pl-PL"))}", 17));
+            writer.Write(ParseHeader("03") + _przelewy.Count());
             writer.Write(ParseHeader("04") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).SWIFT);
             writer.Write(ParseHeader("05") + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.Pieczątka.NazwaSkrócona, 35));
             writer.Write(System.Environment.NewLine + string.Empty);
@@ -114,10 +120,10 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             }
 
             writer.Write(ParseHeader("59") + "/" + ((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Nazwa) + System.Environment.NewLine);
+            writer.Write(LeftAndClear(przelew.Podmiot.Nazwa, 35) + System.Environment.NewLine);
             writer.Write(string.Empty + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Adres.Linia1) + System.Environment.NewLine);
-            writer.Write(RemovePolishCharacters(przelew.Podmiot.Adres.Linia2));
+            writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia1, 35) + System.Environment.NewLine);
+            writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia2, 35));
             writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, 35) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Tytulem2, 35) + System.Environment.NewLine);
             writer.Write(System.Environment.NewLine);
