@@ -97,6 +97,25 @@ public class ImportyTests
         Assert.Equal("/FIRMA: | FIRMA/003:003 | 003/E003:004", Struktura(demo));
     }
 
+    [Fact]
+    public void Aktualizuj_reads_a_sheet_held_open_and_gives_a_manager_element_without_staff_a_new_pair()
+    {
+        using var demo = new Demo();
+        using (var session = demo.Session())
+        {
+            var struktura = CoreModule.GetInstance(session).StrukturyOrg.WgNazwy["Struktura raportowa"];
+            session.AddRow(new ElementStrukturyOrganizacyjnej(struktura.Root) { Kod = "001", Nazwa = "001" });
+            session.Save();
+        }
+        var plik = demo.Plik("struktura.xlsx", ["P", "N", "K"], ["002", "", "001"]);
+        using var otwarty = new FileStream(plik, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+
+        var output = demo.Run("Aktualizuj...", $"Plik={plik}", "Struktura=Struktura raportowa", "Definicja=Dział");
+
+        Assert.Contains("Aktualizuj...: Zaktualizowano strukturę", output);
+        Assert.Equal("/FIRMA: | FIRMA/IT: | FIRMA/001: | FIRMA/001:001 | 001/E001:002", Struktura(demo));
+    }
+
     [Theory]
     [InlineData("", "Nie wybrano pliku")]
     [InlineData("struktura.csv", "Niepoprawne rozszerzenie pliku")]

@@ -131,6 +131,23 @@ public class ZamianaStrefTests
         Assert.Equal("NDO 8:00 8:00", demo.Strefy("001", Marca(9)));
     }
 
+    [Theory]
+    [InlineData(@"DorbeNor Tools\Zmiana stref - nadgodziny", "NP")]
+    [InlineData(@"DorbeNor Tools\NORLADOR\Zmiana stref - nadgodziny", "NP_")]
+    public void Nadgodziny_pay_no_more_of_a_zone_with_days_than_remains(string akcja, string platne)
+    {
+        using var demo = new Demo();
+        demo.Run("strefa", "001", "2024-03-11", "NDO", "8:00", "10:00", "NDODni=1", "NDOCzas=3:00");
+        demo.Run("strefa", "001", "2024-03-25", "ONG", "8:00", "8:00", "NDODni=1", "NDOCzas=2:00");
+        demo.Run("strefa", "002", "2024-03-11", "NDO", "8:00", "10:00", "NDODni=1", "NDOCzas=2:00");
+        demo.Run("strefa", "002", "2024-03-25", "ONG", "8:00", "8:00", "NDODni=1", "NDOCzas=3:00");
+
+        demo.Run(akcja, "Data=2024-03-31", "wybrane=001,002");
+
+        Assert.Equal($"NDO 8:00 9:00; {platne} 17:00 1:00", demo.Strefy("001", Marca(11)));
+        Assert.Equal("NDO 8:00 10:00", demo.Strefy("002", Marca(11)));
+    }
+
     [Fact]
     public void Norlador_nadgodziny_end_the_period_with_the_employment()
     {
@@ -151,9 +168,11 @@ public class ZamianaStrefTests
         using var demo = new Demo();
         demo.Run("strefa", "001", "2024-03-04", "NDO", "8:00", "8:00", "NDODni=1");
         demo.Run("strefa", "001", "2024-03-11", "NDO", "8:00", "10:00", "NDODni=1", "NDOCzas=2:00");
+        demo.Run("strefa", "001", "2024-03-11", "PN", "6:00", "2:00");
         demo.Run("strefa", "001", "2024-03-18", "NDO", "8:00", "10:00", "NDOCzas=3:00");
         demo.Run("strefa", "001", "2024-03-25", "ONG", "8:00", "1:00", "NDOCzas=1:00");
         demo.Run("strefa", "002", "2024-03-11", "NDO", "8:00", "10:00", "NDODni=1", "NDOCzas=2:00");
+        demo.Run("strefa", "002", "2024-03-11", "PN", "6:00", "2:00");
         demo.Run("strefa", "002", "2024-03-25", "ONG", "8:00", "2:00", "NDOCzas=2:00");
         demo.Run("strefa", "003", "2024-03-13", "NDO", "8:00", "10:00", "NDODni=1", "NDOCzas=2:00");
         demo.Run("strefa", "003", "2024-03-14", "ONG", "8:00", "8:00", "NDODni=1");
@@ -161,9 +180,9 @@ public class ZamianaStrefTests
         demo.Run(@"DorbeNor Tools\EVNEVIO\Zmiana nadgodziny", "Data=2024-03-31", "wybrane=001,002,003");
 
         Assert.Equal("NP 8:00 10:00", demo.Strefy("001", Marca(18)));
-        Assert.Equal("NP 8:00 8:00; NDO 16:00 1:00; NP 17:00 1:00", demo.Strefy("001", Marca(11)));
+        Assert.Equal("PN 6:00 2:00; NP 8:00 8:00; NDO 16:00 1:00; NP 17:00 1:00", demo.Strefy("001", Marca(11)));
         Assert.Equal("NP 8:00 8:00", demo.Strefy("001", Marca(4)));
-        Assert.Equal("NP 8:00 8:00; NDO 16:00 2:00", demo.Strefy("002", Marca(11)));
+        Assert.Equal("PN 6:00 2:00; NP 8:00 8:00; NDO 16:00 2:00", demo.Strefy("002", Marca(11)));
         Assert.Equal("NDO 8:00 8:00; NP 16:00 2:00", demo.Strefy("003", Marca(13)));
     }
 }

@@ -35,13 +35,13 @@ namespace dorbenor.tools.Workers
       private StrukturaRow[] ReadFile(ISessionable session, string plik)
       {
 
-         using(var stream = File.Open(plik, FileMode.Open))
+         using(var stream = File.Open(plik, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
          {
             var dataRows=new List<StrukturaRow>();
 
             // The reader is chosen by whether the path contains ".xlsx". Any other path goes to
             // the binary .xls reader; Import only passes .xls or .xlsx files.
-            var package = plik.Contains(".xlsx") ? ExcelReaderFactory.CreateOpenXmlReader(stream): ExcelReaderFactory.CreateBinaryReader(stream);
+            using var package = plik.Contains(".xlsx") ? ExcelReaderFactory.CreateOpenXmlReader(stream): ExcelReaderFactory.CreateBinaryReader(stream);
 
             var erc = package.AsDataSet();
             // The workbook must contain exactly one sheet.
@@ -204,8 +204,8 @@ namespace dorbenor.tools.Workers
                   Trace.WriteLine(new Percent((i+ decimal.One)/rows.Length), "Progress");
 
                   // Searches every sub-element of the structure for one coded with the manager's
-                  // code. A new pair is created only when none exists.
-                  var kier=struktura.WszystkieElementy.Cast<ElementStrukturyOrganizacyjnej>().SelectMany(s=>s.WszystkieSubElementy).ToArray().FirstOrDefault(f=>f.Kod==row.Kierownik.Kod);
+                  // code that holds its "E" staff element. A new pair is created only when none exists.
+                  var kier=struktura.WszystkieElementy.Cast<ElementStrukturyOrganizacyjnej>().SelectMany(s=>s.WszystkieSubElementy).ToArray().FirstOrDefault(f=>f.Kod==row.Kierownik.Kod && f.WszystkieSubElementy.Any(e=>e.Kod=="E"+f.Kod));
                   
                   if(kier==null)
                   {
@@ -218,9 +218,8 @@ namespace dorbenor.tools.Workers
                   if(powiazania.Length!=0)
                      YesHandlerMethod(session, powiazania);
 
-                  // Assumes the first sub-element is the "E" staff element created by
-                  // DodajElement.
-                  var pracElem=kier.WszystkieSubElementy.First();
+                  // The "E" staff element created by DodajElement.
+                  var pracElem=kier.WszystkieSubElementy.First(e=>e.Kod=="E"+kier.Kod);
                   // Compares references so the same employee is not linked twice to the staff
                   // element.
                   if(pracElem.Powiązania.All(s => (object)s.Zrodlo!=(object)row.Pracownik))

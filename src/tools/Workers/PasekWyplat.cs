@@ -101,7 +101,7 @@ namespace dorbenor.tools.Workers
 
             //Perform a small pause to ensure that created stream is already ready to be used in next steps - workaround for sometimes occuring Objectdisposed.
             Thread.Sleep(500);
-            var streamW = reportService.GenerateReport(reportRes);
+            using var streamW = reportService.GenerateReport(reportRes);
             SaveOnDisk(fileName, streamW);
          }
       }

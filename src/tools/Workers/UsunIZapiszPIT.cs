@@ -52,7 +52,7 @@ namespace dorbenor.tools.Workers
                             {
                                 foreach (Attachment zal in d1.Attachments)
                                 {
-                                    var stream = zal.DataStream.GetStream();
+                                    using var stream = zal.DataStream.GetStream();
                                     var pracownik = (Pracownik)d.Podmiot;
                                     // Correcting declarations get a "KOREKTA " prefix so their
                                     // files do not overwrite the original's file. A slash in the

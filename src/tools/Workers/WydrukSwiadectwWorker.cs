@@ -63,7 +63,7 @@ public class WydrukSwiadectwWorker
                 // employee code with "_".
                 dataPlus = dataPlus.AddDays(-1);
                 var formularzNazwa = pr.Kod + nazwaPliku + dataPlus + ".pdf";
-                var streamW1 = reportService1.GenerateReport(reportResult1);
+                using var streamW1 = reportService1.GenerateReport(reportResult1);
                 SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa), streamW1);
                 var opisFormularza = "";
                 // The first address with any non-empty field is used, in the order correspondence,
@@ -81,13 +81,13 @@ public class WydrukSwiadectwWorker
                 };
                 // Both documents share one context, so the postal form sees the same employee and
                 // date.
-                var streamW2 = reportService1.GenerateReport(reportResult2);
+                using var streamW2 = reportService1.GenerateReport(reportResult2);
                 SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa2), streamW2);
             }
         }
         catch (Exception ex)
         {
-            Console.WriteLine("Błędy Workera", ex);
+            Console.WriteLine("Błędy Workera: {0}", ex);
             // Rethrown after logging, so a failure for one employee stops the remaining ones.
             throw;
         }

@@ -200,15 +200,17 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
             }
             else if (wyliczonyCzas == Time.Zero)
             {
-                // Days-only case: zones that are wholly NDO time are left alone, the rest are
+                // Days-only case: NDO zones that are wholly NDO time are left alone, the rest are
                 // recoded and their NDO time split off.
                 foreach (StrefaPracy strefa in _strefaDniaArray)
                 {
+                    if (strefa.Definicja.Kod != "NDO")
+                        continue;
                     Time strefaCzas = strefa.Features.GetTime("NDOCzas");
                     if (strefa.Czas == strefaCzas) continue;
 
-                    // With no NDO time the zone represents only days, so it is recoded to paid in
-                    // full.
+                    // With no NDO time the NDO zone represents only days, so it is recoded to paid
+                    // in full.
                     if (strefaCzas == Time.Zero)
                     {
                         this.ZmienDefinicje(strefa, dSnp, trans, log);
@@ -238,6 +240,8 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                 // time by a second pass.
                 foreach (StrefaPracy strefa in _strefaDniaArray)
                 {
+                    if (strefa.Definicja.Kod != "NDO")
+                        continue;
                     Time strefaCzas = strefa.Features.GetTime("NDOCzas");
                     if (strefa.Czas == strefaCzas) continue;
 

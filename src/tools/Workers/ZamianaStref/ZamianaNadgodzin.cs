@@ -366,20 +366,22 @@ namespace dorbenor.tools.Workers.ZamianaStref
                             // checks above.
                             wyliczonyCzas -= ndoCzas;
                         }
-                        else if (ndoCzas > Time.Zero)
+                        else if (ndoCzas > Time.Zero && wyliczonyCzas > Time.Zero)
                         {
                             Time odGodziny = strefa.OdGodziny;
                             Time czas = strefa.Czas;
+                            Time doZmiany = WyliczGodzinyDoZmiany(doZmianyCzas: wyliczonyCzas, sumaCzasuDniaPracy: ndoCzas);
                             // The definition is passed back unchanged. The call only logs and
                             // marks the zone as changed before it is split.
                             ZmienDefinicje(strefaPracy: strefa, definicjaStrefyPracy: strefa.Definicja, log: log);
                             ZmienOdGodziny(strefaPracy: strefa, odGodziny: odGodziny);
-                            // The day part stays on the original zone, and its NDO time moves to a
-                            // new zone placed right after.
-                            ZmienCzas(strefaPracy: strefa, czas: czas - ndoCzas, ndoCzas: Time.Zero, ndoDni: ndoDni);
+                            // The day part stays on the original zone, and as much of its NDO time as
+                            // remains to pay moves to a new zone placed right after.
+                            ZmienCzas(strefaPracy: strefa, czas: czas - doZmiany, ndoCzas: ndoCzas - doZmiany, ndoDni: ndoDni);
                             DodajStrefe(dzienPracy: dzienPracy, defStrefy: definicjaStrefyPracy,
-                                odGodziny: odGodziny + czas - ndoCzas, czas: ndoCzas, ndoCzas: ndoCzas, ndoDni: 0,
+                                odGodziny: odGodziny + czas - doZmiany, czas: doZmiany, ndoCzas: doZmiany, ndoDni: 0,
                                 session: session, log: log);
+                            wyliczonyCzas -= doZmiany;
                         }
                     }
                 }

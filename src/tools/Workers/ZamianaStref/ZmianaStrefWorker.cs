@@ -78,7 +78,10 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         // Leaves the first session without saving when any open WSO overlaps the
                         // period, and skips the recalculation session below for that employee.
                         if (!CzyZatwierdzoneWsoOkresWgWorkflow(okres, pracownik, mainLog))
+                        {
+                            i++;
                             continue;
+                        }
 
 
                         // NDO zones are limited to those not marked DoPrzeniesienia, while ONG

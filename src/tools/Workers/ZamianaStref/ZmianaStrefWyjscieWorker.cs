@@ -78,7 +78,10 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         // An open WSO overlapping the period skips the conversion and the save of
                         // this session, and the recalculation session for the employee too.
                         if (!CzyZatwierdzoneWsoOkresWgWorkflow(okres, pracownik, mainLog))
+                        {
+                            i++;
                             continue;
+                        }
                         
                         // Only WP zones with DoPrzeniesienia set to false are candidates. All OWP
                         // zones count as worked off.

@@ -247,15 +247,17 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
                         // This can go negative after a zone absorbs the rest. Both branches above
                         // require a value above zero, so later zones stay unchanged.
                         wyliczonyCzas -= ndoCzas;
-                    } else if (ndoCzas > Time.Zero) {
+                    } else if (ndoCzas > Time.Zero && wyliczonyCzas > Time.Zero) {
                         Time odGodziny = item.OdGodziny;
                         Time czas = item.Czas;
+                        Time doZmiany = WyliczGodzinyDoZmiany(wyliczonyCzas, ndoCzas);
                         // The zone keeps its own definition here. Only the time part split off
-                        // below becomes paid.
+                        // below, up to what remains to convert, becomes paid.
                         ZmienDefinicje(item, item.Definicja, log);
                         ZmienOdGodziny(item, odGodziny);
-                        ZmienCzas(item, czas - ndoCzas, Time.Zero, ndoDni);
-                        DodajStrefe(dzienPracy, definicjaStrefyPracy, odGodziny + czas - ndoCzas, ndoCzas, ndoCzas, 0, session, log);
+                        ZmienCzas(item, czas - doZmiany, ndoCzas - doZmiany, ndoDni);
+                        DodajStrefe(dzienPracy, definicjaStrefyPracy, odGodziny + czas - doZmiany, doZmiany, doZmiany, 0, session, log);
+                        wyliczonyCzas -= doZmiany;
                     }
                 }
 
@@ -263,11 +265,11 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
         }
 
         /// <summary>
-        /// Compares for exact zero. A negative remainder keeps the hour pass going, but
-        /// WyliczGodzinyDoZmiany then returns that negative value.
+        /// True for a positive remainder only, so a negative one (more taken than earned) converts
+        /// nothing.
         /// </summary>
         private bool CzyJestCzasDoZmiany(Time czas) {
-            return czas != Time.Zero;
+            return czas > Time.Zero;
         }
 
         private bool CzySaDniDoZmiany(int dni) {
