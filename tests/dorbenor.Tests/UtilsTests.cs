@@ -29,6 +29,12 @@ public class UtilsTests
         [CsvColumn(null, 1)] public int B { get; set; }
     }
 
+    private class BezNaglowka
+    {
+        [CsvColumn(null, 0)] public int A { get; set; }
+        [CsvColumn(null, 1)] public int B { get; set; }
+    }
+
     private static string Zapisz(Action<CsvWriter> zapis)
     {
         var stream = new MemoryStream();
@@ -43,10 +49,11 @@ public class UtilsTests
         var csv = Zapisz(w =>
         {
             w.WriteRow(new Wiersz { Kod = "A1", Kwota = 12.5m });
-            w.WriteRow(new Wiersz { Kod = "B2", Kwota = 3m });
+            w.WriteRow(new Wiersz { Kod = "B\"2", Kwota = 3m });
         });
 
-        Assert.Equal("\"Kod\",\"Kwota\"\n\"A1\",\"12.50\"\n\"B2\",\"3.00\"\n", csv);
+        Assert.Equal("\"Kod\",\"Kwota\"\n\"A1\",\"12.50\"\n\"B\"\"2\",\"3.00\"\n", csv);
+        Assert.Equal("\"1\",\"2\"\n", Zapisz(w => w.WriteRow(new BezNaglowka { A = 1, B = 2 })));
     }
 
     [Fact]
@@ -84,11 +91,11 @@ public class UtilsTests
     [InlineData(HeaderBehavior.AsFirstRecord, 2, true)]
     public void CsvReader_reads_the_first_line_by_its_header_behavior(HeaderBehavior header, int wiersze, bool naglowek)
     {
-        var rows = Czytaj("\"Kod\",\"Kwota\"\n\"A1\",\"\"12.50\"\"\n", header, out var reader);
+        var rows = Czytaj("\"Kod\",\"Kwota\"\n\"A\"\"1\",\"\"12.50\"\"\n", header, out var reader);
 
         Assert.Equal(wiersze, rows.Count);
         Assert.Equal(naglowek, rows[0].IsHeader);
-        Assert.Equal(["A1", "12.50"], rows[^1]);
+        Assert.Equal(["A\"1", "12.50"], rows[^1]);
         Assert.Equal(2, rows[^1].LineNumber);
         Assert.Equal(2, reader.LineNumber);
     }
@@ -103,11 +110,12 @@ public class UtilsTests
     [Fact]
     public void CsvReaderRow_Get_parses_decimal_points_only()
     {
-        var row = new CsvReaderRow("3.14", "-1.5", "42");
+        var row = new CsvReaderRow("3.14", "-1.5", "42", "1,5");
 
         Assert.Equal(3.14m, row.Get<decimal>(0));
         Assert.Equal(3.14, row.Get<double>(0));
         Assert.Equal(42, row.Get<int>(2));
+        Assert.Equal(1.5f, row.Get<float>(3, CultureInfo.GetCultureInfo("pl-PL")));
         Assert.Throws<FormatException>(() => row.Get<decimal>(1));
     }
 

@@ -19,7 +19,7 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
         public char Quote { get; set; } = '"';
 
         public CsvReader(Stream stream, Encoding? encoding = null) => reader = new(stream, encoding ?? new UTF8Encoding(false));
-        public CsvReader(string path, Encoding? encoding = null) => reader = new(new FileStream(path, FileMode.Open), encoding ?? new UTF8Encoding(false));
+        public CsvReader(string path, Encoding? encoding = null) => reader = new(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), encoding ?? new UTF8Encoding(false));
 
         public HeaderBehavior Header { get; set; }
         /// <summary>
@@ -73,9 +73,9 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
                 var values = line.Split(reader.Delimiter);
 
                 // Trim removes every leading and trailing Quote, so "\"x\"" becomes x and
-                // "\"\"x\"\"" also becomes x.
+                // "\"\"x\"\"" also becomes x; a doubled Quote inside a field stands for one.
                 for (var i = 0; i < values.Length; i++)
-                    values[i] = values[i].Trim(reader.Quote);
+                    values[i] = values[i].Trim(reader.Quote).Replace($"{reader.Quote}{reader.Quote}", $"{reader.Quote}");
 
                 // Header handling applies only to the first line.
                 if (reader.LineNumber == 1)

@@ -17,7 +17,7 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
         /// <summary>
         /// Throws if index is out of range. double and decimal allow only a decimal point, so
         /// "3.14" parses but "-1.5" and "1,000" throw. The default is the invariant culture. Other
-        /// types go through Convert.ChangeType.
+        /// types go through Convert.ChangeType with the same culture.
         /// </summary>
         public T Get<T>(int index, CultureInfo? cultureInfo = null)
         {
@@ -32,7 +32,7 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
                 return (T)(object)decimal.Parse(val, NumberStyles.AllowDecimalPoint, cultureInfo ?? CultureInfo.InvariantCulture);
             }
 
-            return (T)Convert.ChangeType(this[index], typeof(T));
+            return (T)Convert.ChangeType(this[index], typeof(T), cultureInfo ?? CultureInfo.InvariantCulture);
         }
     }
 }

@@ -96,7 +96,8 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
                         throw new Exception($"Partial headers are not supported. Set header names for all columns or null them to ignore header");
                 }
 
-                WriteRow(values);
+                if (headerExists)
+                    WriteRow(values);
 
                 writeHeader = false;
             }
@@ -144,8 +145,10 @@ namespace DorbeNor.Utils.Core.Parsers.Csv
                 if (i > 0)
                     writer.Write(Delimiter);
 
-                // Indexes past the end of values write an empty quoted field.
-                writer.Write(format, i < values.Length ? values[i] : string.Empty);
+                // Indexes past the end of values write an empty quoted field. A Quote inside a value
+                // is doubled.
+                var value = i < values.Length ? values[i] : string.Empty;
+                writer.Write(format, quote is null ? value : value?.Replace($"{quote}", $"{quote}{quote}"));
             }
 
             writer.WriteLine();
