@@ -30,19 +30,13 @@ namespace Soneta.Core
             protected internal override void OnDeleted() => DokEwidencjiSchema.Raise(DokEwidencjiSchema.Deleted, this);
         }
 
-        /// <summary>Handlers of register entries; a handler registered again (the same method) is kept once.</summary>
+        /// <summary>Handlers of register entries, for the whole process; each handler given is called, as often as it was given.</summary>
         public static class DokEwidencjiSchema
         {
             internal static readonly List<Action<DokEwidencjiRow>> Added = [], Deleted = [];
 
-            public static void AddOnAdded(Action<DokEwidencjiRow> handler) => Register(Added, handler);
-            public static void AddOnDeleted(Action<DokEwidencjiRow> handler) => Register(Deleted, handler);
-
-            private static void Register(List<Action<DokEwidencjiRow>> handlers, Action<DokEwidencjiRow> handler)
-            {
-                if (handlers.All(h => h.Method != handler.Method))
-                    handlers.Add(handler);
-            }
+            public static void AddOnAdded(Action<DokEwidencjiRow> handler) => Added.Add(handler);
+            public static void AddOnDeleted(Action<DokEwidencjiRow> handler) => Deleted.Add(handler);
 
             internal static void Raise(List<Action<DokEwidencjiRow>> handlers, DokEwidencjiRow row) => handlers.ToList().ForEach(h => h(row));
         }

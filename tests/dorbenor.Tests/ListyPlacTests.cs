@@ -1,3 +1,4 @@
+using dorbenor.tools.Tools;
 using dorbenor.tools.Workers;
 using Soneta.Business;
 using Soneta.Business.Db;
@@ -116,11 +117,13 @@ public class ListyPlacTests
     public void Approving_and_taking_back_to_buffer_are_recorded_in_the_history()
     {
         using var demo = new Demo();
+        demo.Host.Engine.Login(demo.Host.Database, "Kadrowa");
 
         demo.Run("zatwierdz", "L/2024/03/K");
         using (var session = demo.Session())
         {
             var kolumny = Kolumny(session, "L/2024/03/K");
+            Assert.Single(new ListaPlacVerification(kolumny.Lista).Items);
             Assert.Equal("Administrator", kolumny.ZatwierdzonaPrzez);
             Assert.True(kolumny.Zatwierdzona > DateTime.Now.AddMinutes(-1));
         }
@@ -134,5 +137,21 @@ public class ListyPlacTests
             Assert.Equal(DateTime.MinValue, kolumny.Zweryfikowana);
             Assert.Equal("", kolumny.ZweryfikowanaPrzez);
         }
+    }
+
+    [Fact]
+    public void History_keeps_apart_entries_saved_with_the_same_time()
+    {
+        using var demo = new Demo();
+        using var session = demo.Session();
+        var lista = Kolumny(session, "L/2024/03/K").Lista;
+        var historia = new ListaPlacVerification(lista);
+        var czas = new DateTime(2024, 3, 29, 15, 0, 0);
+        historia.Items.Add(new ListaPlacVerification.Item { Accepted = true, Time = czas, Operator = "Kadrowa" });
+        historia.Items.Add(new ListaPlacVerification.Item { Verification = true, Time = czas, Operator = "Administrator" });
+
+        historia.Save();
+
+        Assert.Equal(["Kadrowa", "Administrator"], new ListaPlacVerification(lista).Items.Select(i => i.Operator));
     }
 }

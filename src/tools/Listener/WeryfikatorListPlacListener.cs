@@ -20,14 +20,20 @@ namespace dorbenor.tools.Listener
     /// </summary>
     public class WeryfikatorListPlacListener : ILoginListener
     {
+        private static bool handlersAdded;
+
         public void BeforeLogin(Session session) { }
 
         public void AfterLogin(Login login)
         {
-            // Handlers are registered on every login, before the Is365 check, so history is
-            // recorded in both environments.
-            CoreModule.DokEwidencjiSchema.AddOnDeleted((CoreModule.DokEwidencjiRow row) => Value(row));
-            CoreModule.DokEwidencjiSchema.AddOnAdded((CoreModule.DokEwidencjiRow row) => ValueAdded(row));
+            // Handlers are registered once per process, at the first login, before the Is365
+            // check, so history is recorded in both environments and each entry only once.
+            if (!handlersAdded)
+            {
+                handlersAdded = true;
+                CoreModule.DokEwidencjiSchema.AddOnDeleted((CoreModule.DokEwidencjiRow row) => Value(row));
+                CoreModule.DokEwidencjiSchema.AddOnAdded((CoreModule.DokEwidencjiRow row) => ValueAdded(row));
+            }
             // Past this point only non-365 installs are checked for the feature definition and
             // offered to create it.
             if (BusApplication.Instance.Is365) return;

@@ -62,9 +62,8 @@ namespace dorbenor.tools.Tools
                        + l.Verification.ToString()
                        + SplitItem1
                        + l.Operator;
-                // The separator is skipped for any item with the same Time as the last item, not
-                // just the last item itself.
-                if (Items.Last().Time != l.Time) value += SplitItem2;
+                // The separator is skipped only after the last item.
+                if (Items.Last() != l) value += SplitItem2;
             }
             // Only the feature value is set here. Saving the list is left to the surrounding
             // transaction.
