@@ -29,7 +29,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
         {
             // Either a remaining day count or a remaining time counts as work left; zero on both
             // stops the day loop.
-            return (dni != 0 || czas != Time.Zero) ? true : false;
+            return dni != 0 || czas != Time.Zero;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
         {
             // A day holds overtime when its NDO zones carry any days or any time; days with
             // neither are skipped but still recalculated.
-            return (dni != 0 || czas != Time.Zero) ? true : false;
+            return dni != 0 || czas != Time.Zero;
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
         {
             // Zones are sorted by start hour and reversed, so the latest zone of the day is
             // converted first.
-            IComparer _reverser = new myReverserClassStrefaPracy();
+            IComparer comparer = new StrefaPracyComparer();
             ArrayList _strefaDniaArray = new ArrayList(dzienPracy.Strefy);
-            _strefaDniaArray.Sort(_reverser);
+            _strefaDniaArray.Sort(comparer);
             _strefaDniaArray.Reverse();
 
             // The whole NDO amount of the day is consumed, so every NDO zone is recoded to paid
@@ -146,7 +146,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                         // Partial cover: 3h zone with 1h remaining keeps 2h as NDO and adds a 1h
                         // paid zone starting where the shortened zone now ends.
                         ZmienCzas(strefa, strefaCzas - wyliczonyCzas, strefaCzas - wyliczonyCzas, trans);
-                        var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
+                        this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
                     }
                     // Goes negative once the time is used up, so the positive-time guards skip
                     // every zone after that.
@@ -175,7 +175,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                             // The shortened zone keeps its NDO days but loses its NDO time,
                             // because that time moves to the new paid zone.
                             ZmienCzas(strefa, strefa.Czas - strefaCzas, Time.Zero, trans, strefa.Features.GetInt("NDODni"));
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, strefaCzas, strefaCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, strefaCzas, strefaCzas, 0, session, trans, log);
                         }
                     }
                     else if (wyliczonyCzas < strefaCzas && wyliczonyCzas > Time.Zero)
@@ -183,7 +183,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                         if (strefaCzas == strefa.Czas)
                         {
                             ZmienCzas(strefa, strefaCzas - wyliczonyCzas, strefaCzas - wyliczonyCzas, trans, strefa.Features.GetInt("NDODni"));
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
                         }
                         else
                         {
@@ -191,7 +191,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                             // converted time and its NDO time by the same amount.
                             ZmienCzas(strefa, strefa.Czas - wyliczonyCzas, strefaCzas - wyliczonyCzas, trans, strefa.Features.GetInt("NDODni"));
                             // EDYTUJ ISTNIEJACA STREFE - TYLKO ZMIANA CZASU
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
 
                         }
                     }
@@ -265,7 +265,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                 // The zones are read again because the first pass added new rows that the second
                 // pass must see.
                 _strefaDniaArray = new ArrayList(dzienPracy.Strefy);
-                _strefaDniaArray.Sort(_reverser);
+                _strefaDniaArray.Sort(comparer);
                 _strefaDniaArray.Reverse();
 
                 foreach (StrefaPracy strefa in _strefaDniaArray)
@@ -282,7 +282,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                         else
                         {
                             ZmienCzas(strefa, strefa.Czas - strefaCzas, Time.Zero, trans, strefa.Features.GetInt("NDODni"));
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, strefaCzas, strefaCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, strefaCzas, strefaCzas, 0, session, trans, log);
                         }
                     }
                     else if (wyliczonyCzas < strefaCzas && wyliczonyCzas > Time.Zero)
@@ -290,12 +290,12 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                         if (strefaCzas == strefa.Czas)
                         {
                             ZmienCzas(strefa, strefaCzas - wyliczonyCzas, strefaCzas - wyliczonyCzas, trans, strefa.Features.GetInt("NDODni"));
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
                         }
                         else
                         {
                             ZmienCzas(strefa, strefa.Czas - wyliczonyCzas, strefaCzas - wyliczonyCzas, trans, strefa.Features.GetInt("NDODni"));
-                            var nowaStrefaPracy = this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
+                            this.DodajStrefe(dzienPracy, dSnp, strefa.Praca.DoGodziny, wyliczonyCzas, wyliczonyCzas, 0, session, trans, log);
 
                         }
                     }
@@ -530,29 +530,29 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                         if (sTstrefyNDO.Count > 0)
                         {
                             Time sumaCzas = this.SumujGodzinyDoOdbioruZeStrefyPracy(sTstrefyNDO);
-                            Time sumaCzasCzasU = this.SumujGodzinyDoOdbioruZeStrefyPracy(sTstrefyONG);
+                            Time sumaCzasOdebrane = this.SumujGodzinyDoOdbioruZeStrefyPracy(sTstrefyONG);
                             int sumaDni = this.SumujDniDoOdbioruZeStrefyPracy(sTstrefyNDO);
-                            int sumaDniU = this.SumujDniDoOdbioruZeStrefyPracy(sTstrefyONG);
+                            int sumaDniOdebrane = this.SumujDniDoOdbioruZeStrefyPracy(sTstrefyONG);
 
                             log.WriteLine("Pracownik: " + pracownik.Kod + " : " + pracownik.ImięNazwisko + ", Okres: " + okresRozliczeniowy);
                             log.WriteLine("Nadgodziny do odebrania: " + sumaCzas);
-                            log.WriteLine("Nadgodziny odebrane: " + sumaCzasCzasU);
+                            log.WriteLine("Nadgodziny odebrane: " + sumaCzasOdebrane);
                             log.WriteLine("Dni do odebrania: " + sumaDni);
-                            log.WriteLine("Dni odebrane: " + sumaDniU);                            
+                            log.WriteLine("Dni odebrane: " + sumaDniOdebrane);                            
 
                             // Remaining overtime is what was due as time off (NDO) minus what was
                             // already taken (ONG).
-                            Time doZmianyCzas = sumaCzas - sumaCzasCzasU;
-                            int doZmianyDni = sumaDni - sumaDniU;
+                            Time doZmianyCzas = sumaCzas - sumaCzasOdebrane;
+                            int doZmianyDni = sumaDni - sumaDniOdebrane;
 
                             log.WriteLine("Nadgodziny do zmiany na płatne: " + doZmianyCzas);
                             log.WriteLine("Dni do zmiany na płatne: " + doZmianyDni);
 
                             ArrayList _dzienArray = new ArrayList(sTdni.CreateView());
-                            IComparer _reverser = new myReverserClass();
+                            IComparer comparer = new DzienPracyComparer();
                             // Days are sorted by date and reversed, so the latest days of the
                             // period are converted first.
-                            _dzienArray.Sort(_reverser);
+                            _dzienArray.Sort(comparer);
                             _dzienArray.Reverse();
 
                             foreach (DzienPracy dzienPracy in _dzienArray)

@@ -6,7 +6,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
     /// <summary>
     /// Orders work days by date, in ascending order.
     /// </summary>
-    public class myReverserClass : IComparer
+    public class DzienPracyComparer : IComparer
     {
         int IComparer.Compare(object x, object y)
         {
@@ -17,7 +17,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
     /// <summary>
     /// Orders work zones by start time, in ascending order.
     /// </summary>
-    public class myReverserClassStrefaPracy : IComparer
+    public class StrefaPracyComparer : IComparer
     {
         int IComparer.Compare(object x, object y)
         {
