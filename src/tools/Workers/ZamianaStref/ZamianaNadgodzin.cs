@@ -356,7 +356,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                                 ZmienCzas(strefaPracy: strefa, czas: ndoCzas - wyliczonyCzas,
                                     ndoCzas: ndoCzas - wyliczonyCzas);
                                 DodajStrefe(dzienPracy: dzienPracy, defStrefy: definicjaStrefyPracy,
-                                    odGodziny: ((StrefaPracy)strefa).Praca.DoGodziny, czas: wyliczonyCzas,
+                                    odGodziny: strefa.Praca.DoGodziny, czas: wyliczonyCzas,
                                     ndoCzas: wyliczonyCzas, ndoDni: 0,
                                     session: session, log: log);
                             }
@@ -418,9 +418,9 @@ namespace dorbenor.tools.Workers.ZamianaStref
         private void DodajStrefe(DzienPracy dzienPracy, DefinicjaStrefy defStrefy, Time odGodziny, Time czas, Time ndoCzas,
             int ndoDni, Session session, Log log)
         {
-            var strefy = KalendModule.GetInstance(session);
+            var kalendModule = KalendModule.GetInstance(session);
             var strefaPracy = new StrefaPracy(dzienPracy);
-            strefy.StrefyPracy.AddRow(strefaPracy);
+            kalendModule.StrefyPracy.AddRow(strefaPracy);
 
             log.WriteLine($" - Dzien: {dzienPracy.Data} - {dzienPracy.Data.DayOfWeek}, dodaje strefe {defStrefy.Kod}: Od godziny {odGodziny} czas {czas}");
 

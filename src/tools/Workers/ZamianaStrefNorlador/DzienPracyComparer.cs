@@ -1,5 +1,4 @@
 using Soneta.Kalend;
-using static Soneta.Kalend.KalendModule;
 using System.Collections;
 
 namespace dorbenor.tools.Workers.ZamianaStrefNorlador
@@ -11,7 +10,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
     {
         public int Compare(object x, object y)
         {
-            return (new CaseInsensitiveComparer()).Compare(((DzienPracyRow)(DzienPracy)x).Data, ((DzienPracyRow)(DzienPracy)y).Data);
+            return (new CaseInsensitiveComparer()).Compare(((DzienPracy)x).Data, ((DzienPracy)y).Data);
         }
     }
 }

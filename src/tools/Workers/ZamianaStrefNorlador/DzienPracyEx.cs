@@ -1,5 +1,4 @@
 using Soneta.Kalend;
-using static Soneta.Kalend.KalendModule;
 using Soneta.Types;
 using System;
 
@@ -17,7 +16,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
         public DzienPracyEx(DzienPracy dzienPracy)
         {
             DzienPracy = dzienPracy;
-            Dzien = ((DzienPracyRow)DzienPracy).Data;
+            Dzien = DzienPracy.Data;
             DayOfWeek = MapDayOfWeek();
         }
 
@@ -34,25 +33,25 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
         public DayOfWeek MapDayOfWeek()
         {
             // Defaults to Monday; every System.DayOfWeek value is mapped below.
-            var a = DayOfWeek.Poniedziałek;
-            switch (((DzienPracyRow)DzienPracy).Data.DayOfWeek)
+            var resultDay = DayOfWeek.Poniedziałek;
+            switch (DzienPracy.Data.DayOfWeek)
             {
-                case System.DayOfWeek.Sunday: a = DayOfWeek.Niedziela; break;
-                case System.DayOfWeek.Monday: a = DayOfWeek.Poniedziałek; break;
-                case System.DayOfWeek.Tuesday: a = DayOfWeek.Wtorek; break;
-                case System.DayOfWeek.Wednesday: a = DayOfWeek.Środa; break;
-                case System.DayOfWeek.Thursday: a = DayOfWeek.Czwartek; break;
-                case System.DayOfWeek.Friday: a = DayOfWeek.Piątek; break;
-                case System.DayOfWeek.Saturday: a = DayOfWeek.Sobota; break;
+                case System.DayOfWeek.Sunday: resultDay = DayOfWeek.Niedziela; break;
+                case System.DayOfWeek.Monday: resultDay = DayOfWeek.Poniedziałek; break;
+                case System.DayOfWeek.Tuesday: resultDay = DayOfWeek.Wtorek; break;
+                case System.DayOfWeek.Wednesday: resultDay = DayOfWeek.Środa; break;
+                case System.DayOfWeek.Thursday: resultDay = DayOfWeek.Czwartek; break;
+                case System.DayOfWeek.Friday: resultDay = DayOfWeek.Piątek; break;
+                case System.DayOfWeek.Saturday: resultDay = DayOfWeek.Sobota; break;
             }
             // Only weekdays are reclassified; a holiday on Saturday or Sunday keeps its weekend
             // category.
-            if (a == DayOfWeek.Poniedziałek || a == DayOfWeek.Wtorek || a == DayOfWeek.Środa || a == DayOfWeek.Czwartek || a == DayOfWeek.Piątek)
+            if (resultDay == DayOfWeek.Poniedziałek || resultDay == DayOfWeek.Wtorek || resultDay == DayOfWeek.Środa || resultDay == DayOfWeek.Czwartek || resultDay == DayOfWeek.Piątek)
             {
-                if(Date.IsHoliday(((DzienPracyRow)DzienPracy).Data))
-                    a = DayOfWeek.Święto;
+                if(Date.IsHoliday(DzienPracy.Data))
+                    resultDay = DayOfWeek.Święto;
             }
-            return a;
+            return resultDay;
         }
 
         public override bool Equals(object obj) => Equals(obj as DzienPracyEx);

@@ -59,7 +59,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
 
                 // The remainder still to convert. For example, 10h of NDOCzas earned minus 6h
                 // taken leaves 4h. The two passes below lower this remainder as they convert.
-                Soneta.Types.Time doZmianyCzas = sumaCzasuDoOdbioru - sumaCzasuOdebrane;
+                Time doZmianyCzas = sumaCzasuDoOdbioru - sumaCzasuOdebrane;
                 // Each zone counts at most one day, because NDODni values above 1 are capped to 1
                 // by the summing helpers.
                 int doZmianyDni = sumaDniDoOdbioru - sumaDniOdebrane;
@@ -73,14 +73,14 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
                 // Days are ordered by DayOfWeek descending, then by day descending, so the day
                 // pass starts from the highest weekday value. It does not start from the latest
                 // date.
-                List<DzienPracyEx> teraSaDni = KalendModule.GetInstance(session).DniPracy.WgPracownik[wg].CreateView().ToList()
+                List<DzienPracyEx> dniList = KalendModule.GetInstance(session).DniPracy.WgPracownik[wg].CreateView().ToList()
                                                           .Select(d => new DzienPracyEx(d)).ToList()
                                                           .OrderByDescending(x => x.DayOfWeek)
                                                           .ThenByDescending(y => y.Dzien).ToList();
 
                 // The day pass runs first and reduces doZmianyCzas and doZmianyDni by reference.
                 // The hour pass then works only on the time that is still left.
-                ZamienNadgodzinyDni(session, defNp, ref doZmianyCzas, ref doZmianyDni, teraSaDni, log);
+                ZamienNadgodzinyDni(session, defNp, ref doZmianyCzas, ref doZmianyDni, dniList, log);
                 _transaction.Commit();
 
                 RowCondition wgg = new FieldCondition.Equal("Pracownik", pracownik);
@@ -88,13 +88,13 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
 
                 // The day list is read again after the day pass has committed, so the hour pass
                 // sees the zones that pass split or added.
-                ArrayList gracelMowiDaj = new ArrayList(KalendModule.GetInstance(session).DniPracy.WgPracownik[wgg].CreateView());
+                ArrayList dniDoZmiany = new ArrayList(KalendModule.GetInstance(session).DniPracy.WgPracownik[wgg].CreateView());
                 DzienPracyComparer dpc = new DzienPracyComparer();
-                gracelMowiDaj.Sort(dpc);
+                dniDoZmiany.Sort(dpc);
                 // Sorting with DzienPracyComparer and then reversing walks the days from the
                 // latest one back.
-                gracelMowiDaj.Reverse();
-                ZamienNadgodzinyGodziny(session, defNp, ref doZmianyCzas, ref doZmianyDni, gracelMowiDaj, log);
+                dniDoZmiany.Reverse();
+                ZamienNadgodzinyGodziny(session, defNp, ref doZmianyCzas, ref doZmianyDni, dniDoZmiany, log);
                 _transaction.Commit();
             } else {
                 log.WriteLine($"Pracownik: {pracownik.Kod} : {pracownik.ImięNazwisko}");
@@ -187,8 +187,8 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
                     } else if (ndoDni > 0) {
 
                         // This lookup uses the NDO code, so the split-off tail keeps the time-off
-                        // zone type. The local name defNp hides the paid definition parameter.
-                        DefinicjaStrefy defNp = KalendModule.GetInstance(session).DefinicjeStref.WgKodu[StrefaNadgodzinyDoOdbioruKod].CreateView().GetFirst();
+                        // zone type.
+                        DefinicjaStrefy defNdo = KalendModule.GetInstance(session).DefinicjeStref.WgKodu[StrefaNadgodzinyDoOdbioruKod].CreateView().GetFirst();
 
                         Time odGodziny = item.OdGodziny;
                         Time czas = item.Czas;
@@ -198,7 +198,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador {
                         // paid 8:00 for 8h carrying the day. A new NDO zone then starts at 16:00
                         // with 2h.
                         ZmienCzas(item, czas - ndoCzas, Time.Zero, ndoDni);
-                        DodajStrefe(dzienPracy, defNp, odGodziny + czas - ndoCzas, ndoCzas, ndoCzas, 0, session, log);
+                        DodajStrefe(dzienPracy, defNdo, odGodziny + czas - ndoCzas, ndoCzas, ndoCzas, 0, session, log);
                     }
                 }
 

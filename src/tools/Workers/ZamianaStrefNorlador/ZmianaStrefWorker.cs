@@ -84,17 +84,17 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
                     using (var trans = session.Logout(true))
                     {
                         //odświeżenie danych dziennych
-                        FromTo n = pracownik.WyliczOkresRoliczeniowyNadgodzin(this.Params.Data);
+                        FromTo okres = pracownik.WyliczOkresRoliczeniowyNadgodzin(this.Params.Data);
                         
                         var workPracownik = session.Modules.Kadry.Pracownicy[pracownik.ID];
                         Trace.Write("Przetwarzany pracownik: " + workPracownik, "Progress");
                         
-                        foreach (Date date in n)
+                        foreach (Date date in okres)
                         {
-                            DzienPracy pracownikrow = workPracownik.DniPracy[date];
-                            if (pracownikrow != null)
+                            DzienPracy dzienPracy = workPracownik.DniPracy[date];
+                            if (dzienPracy != null)
                             {
-                                pracownikrow.OnChanged(true);
+                                dzienPracy.OnChanged(true);
                                 trans.Commit();
                             }
                         }
