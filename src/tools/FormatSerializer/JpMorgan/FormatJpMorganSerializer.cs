@@ -61,7 +61,7 @@ public class FormatJpMorganSerializer : FormatEksportuPrzelewówSerializer
         var ph = employee[p.Data];
         // Only the last 8 characters of this number are used, in column N; a number shorter than 8
         // characters throws.
-        var nrEwidencji = ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek).Numer.Pełny.Replace(" ", "");
+        var nrEwidencji = stdp.ZRachunku.Rachunek.Numer.Pełny.Replace(" ", "");
 
         stream.Write(Environment.NewLine);
         // Column A: „TR” – typ rekordu płatności

@@ -57,7 +57,7 @@ public class MT100Serializer : FormatSwiftMt100Serializer
             .GetCultureInfo("pl-PL")), 17));
         writer.Write(ParseHeader("03") + _przelewy.Count());
         writer.Write(ParseHeader("04") +
-                     ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek).SWIFT);
+                     stdp.ZRachunku.Rachunek.SWIFT);
         writer.Write(ParseHeader("05") + LeftAndClear(p.GetInstance().Config.Firma.Pieczątka.NazwaSkrócona, 35));
 
         writer.Write(Environment.NewLine + LeftAndClear(p.GetInstance().Config.Firma.AdresSiedziby.Linia1, 35));
@@ -89,7 +89,7 @@ public class MT100Serializer : FormatSwiftMt100Serializer
                 przelew.GetInstance().Config.Firma.AdresSiedziby.Linia2, 35));
 
             writer.Write(ParseHeader("52D") +
-                         ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek)
+                         stdp.ZRachunku.Rachunek
                          .Numer.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty)
                          + Environment.NewLine);
 
@@ -176,7 +176,7 @@ public class MT100Serializer : FormatSwiftMt100Serializer
     {
         // The sender branch code is padded with X to 12 characters.
         writer.Write(Environment.NewLine + "{1:F01" +
-                     ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek)
+                     stdp.ZRachunku.Rachunek
                      .Numer.Kierunek.PadRight(12, 'X'));
 
         // Both counters are capped, at 9999 and 999999, and zero-padded: number 42 gives 0042 and

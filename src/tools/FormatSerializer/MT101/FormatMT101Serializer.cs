@@ -46,9 +46,8 @@ public class FormatMT101Serializer : FormatEksportuPrzelewówSerializer
     /// </summary>
     protected override void Serialize(TextWriter stream, ParametryEksportuPrzelewów stdp, object value)
     {
-        if (value is InformacjaOPrzelewach.Nagłówek h)
+        if (value is InformacjaOPrzelewach.Nagłówek)
         {
-            var p = h.Przelewy.Count();
             return;
         }
 
@@ -81,7 +80,7 @@ public class FormatMT101Serializer : FormatEksportuPrzelewówSerializer
 
         // The cast assumes the source account is a bank account row; any other account type throws
         // InvalidCastException.
-        writer.Write(ParseHeader("50H") + "/" + ((KasaModule.RachunekBankowyRow)stdp.ZRachunku.Rachunek).Numer.ToPlain());
+        writer.Write(ParseHeader("50H") + "/" + stdp.ZRachunku.Rachunek.Numer.ToPlain());
 
         writer.Write(Environment.NewLine + LeftAndClear(przelew.GetInstance().Config.Firma.Pieczątka.NazwaSkrócona, 35));
 

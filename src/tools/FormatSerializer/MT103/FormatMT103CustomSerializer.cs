@@ -54,9 +54,9 @@ namespace dorbenor.tools.FormatSerializer.MT103
             // TrimStart drops the leading newline, so the file does not begin with a blank line.
             // The reference is the low 32 bits of the tick count, which can be negative.
             writer.Write(ParseHeader("01").TrimStart(System.Environment.NewLine.ToCharArray()) + LeftAndClear($"REF{(int)DateTime.Now.Ticks}", 16));
-            writer.Write(ParseHeader("04") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).SWIFT);
+            writer.Write(ParseHeader("04") + stdp.ZRachunku.Rachunek.SWIFT);
             writer.Write(ParseHeader("05") + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.Pieczątka.NazwaSkrócona, 35));
-            writer.Write(System.Environment.NewLine + string.Empty);
+            writer.Write(System.Environment.NewLine);
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.AdresSiedziby.Linia1, 35));
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.AdresSiedziby.Linia2, 35));
             writer.Write(ParseHeader("07") + LeftAndClear(Path.GetFileName(stdp.ExportPathName), 12));
@@ -74,33 +74,33 @@ namespace dorbenor.tools.FormatSerializer.MT103
 
         private void InternalSerializePrzelew(TextWriter writer, PrzelewBase przelew, ParametryEksportuPrzelewów stdp)
         {
-            writer.Write(ParseHeader("20") + LeftAndClear(((KasaModule.PrzelewBaseRow)przelew).Numer.ToString(), 16));
+            writer.Write(ParseHeader("20") + LeftAndClear(przelew.Numer.ToString(), 16));
 
             writer.Write(ParseHeader("32A") + przelew.Data.ToString("yyMMdd") + przelew.Kwota.Symbol.ToUpper() + przelew.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
             writer.Write(ParseHeader("50") + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.Pieczątka.NazwaSkrócona, 35));
-            writer.Write(System.Environment.NewLine + string.Empty);
+            writer.Write(System.Environment.NewLine);
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.AdresSiedziby.Linia1, 35));
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.AdresSiedziby.Linia2, 35));
             // Field 52A takes the sender account in plain form with a "/D/" prefix, followed by
             // its Kierunek on the next line.
-            writer.Write(ParseHeader("52A") + "/D/" + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).Numer.ToPlain() + "");
-            writer.Write(System.Environment.NewLine + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).Numer.Kierunek);
+            writer.Write(ParseHeader("52A") + "/D/" + stdp.ZRachunku.Rachunek.Numer.ToPlain());
+            writer.Write(System.Environment.NewLine + stdp.ZRachunku.Rachunek.Numer.Kierunek);
 
-            if (!string.IsNullOrWhiteSpace(((KasaModule.RachunekBankowyRow)((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek).SWIFT))
+            if (!string.IsNullOrWhiteSpace(przelew.Rachunek.Rachunek.SWIFT))
             {
-                writer.Write(ParseHeader("57A") + LeftAndClear(((KasaModule.RachunekBankowyRow)((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek).SWIFT, 11));
+                writer.Write(ParseHeader("57A") + LeftAndClear(przelew.Rachunek.Rachunek.SWIFT, 11));
             }
             else
             {
-                writer.Write(ParseHeader("57D") + LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Nazwa, 35));
+                writer.Write(ParseHeader("57D") + LeftAndClear(przelew.Rachunek.Rachunek.Bank.Nazwa, 35));
                 writer.Write(System.Environment.NewLine);
-                writer.Write(LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Adres.Linia1, 35) + System.Environment.NewLine);
-                writer.Write(LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Adres.Linia2, 35));
+                writer.Write(LeftAndClear(przelew.Rachunek.Rachunek.Bank.Adres.Linia1, 35) + System.Environment.NewLine);
+                writer.Write(LeftAndClear(przelew.Rachunek.Rachunek.Bank.Adres.Linia2, 35));
             }
 
-            writer.Write(ParseHeader("59") + "/" + ((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
+            writer.Write(ParseHeader("59") + "/" + przelew.RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Nazwa, 35) + System.Environment.NewLine);
-            writer.Write(string.Empty + System.Environment.NewLine);
+            writer.Write(System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia1, 35) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia2, 35));
             writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, 35) + System.Environment.NewLine);
@@ -111,16 +111,16 @@ namespace dorbenor.tools.FormatSerializer.MT103
             if (przelew.Pozycje.FirstOrDefault()?.DokPrzelew == null) throw new Exception("Brak zobowiązania dla " + przelew);
             // The charge code picks both 71A and the account written in 72. SHAwBEN is exported as
             // BEN.
-            switch (((KasaModule.PrzelewBaseRow)przelew).KodOplaty)
+            switch (przelew.KodOplaty)
             {
                 case PrzelewWalutowyKodOplaty.BEN:
                 case PrzelewWalutowyKodOplaty.SHAwBEN:
                     writer.Write(ParseHeader("71A") + "BEN");
-                    writer.Write(ParseHeader("72") + ((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.ToPlain() + System.Environment.NewLine);
+                    writer.Write(ParseHeader("72") + przelew.RachunekOdbiorcy.ToPlain() + System.Environment.NewLine);
                     break;
                 case PrzelewWalutowyKodOplaty.OUR:
                     writer.Write(ParseHeader("71A") + "OUR");
-                    writer.Write(ParseHeader("72") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).Numer.ToPlain() + System.Environment.NewLine);
+                    writer.Write(ParseHeader("72") + stdp.ZRachunku.Rachunek.Numer.ToPlain() + System.Environment.NewLine);
                     break;
                 case PrzelewWalutowyKodOplaty.SHA:
                     writer.Write(ParseHeader("71A") + "SHA");
@@ -129,7 +129,7 @@ namespace dorbenor.tools.FormatSerializer.MT103
                     writer.Write(ParseHeader("72") + stdp.ZRachunku.Features.GetString("RachunekGlownyOplat") + System.Environment.NewLine);
                     break;
                 default:
-                    throw new Exception($"KodOplaty '{((KasaModule.PrzelewBaseRow)przelew).KodOplaty.ToString()}' nie obsługiwany");
+                    throw new Exception($"KodOplaty '{przelew.KodOplaty}' nie obsługiwany");
             }
             // Non-EUR registers, including ones with no currency set, get an extra "TKDW" line
             // with the transfer date as ddMMyy.

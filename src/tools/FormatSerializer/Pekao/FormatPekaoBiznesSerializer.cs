@@ -64,9 +64,9 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             // with a comma as the decimal separator; field 03 is their number.
             writer.Write(ParseHeader("02") + LeftAndClear($"{_przelewy.Sum(x => x.Kwota.Value).ToString(CultureInfo.GetCultureInfo("pl-PL"))}", 17));
             writer.Write(ParseHeader("03") + _przelewy.Count());
-            writer.Write(ParseHeader("04") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).SWIFT);
+            writer.Write(ParseHeader("04") + stdp.ZRachunku.Rachunek.SWIFT);
             writer.Write(ParseHeader("05") + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.Pieczątka.NazwaSkrócona, 35));
-            writer.Write(System.Environment.NewLine + string.Empty);
+            writer.Write(System.Environment.NewLine);
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.AdresSiedziby.Linia1, 35));
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(p).Config.Firma.AdresSiedziby.Linia2, 35));
             // The file name is cut to 12 characters, so an 8.3-style name such as "ABCDEFGH.PLA"
@@ -93,35 +93,35 @@ namespace dorbenor.tools.FormatSerializer.Pekao
             if (przelew.Podmiot is Pracownik prac)
                 writer.Write(ParseHeader("20") + LeftAndClear(prac.Kod, 16));
             else
-                writer.Write(ParseHeader("20") + LeftAndClear(((KasaModule.PrzelewBaseRow)przelew).Numer.ToString(), 16));
+                writer.Write(ParseHeader("20") + LeftAndClear(przelew.Numer.ToString(), 16));
 
             writer.Write(ParseHeader("32A") + przelew.Data.ToString("yyMMdd") + przelew.Kwota.Symbol.ToUpper() + przelew.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
             writer.Write(ParseHeader("50") + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.Pieczątka.NazwaSkrócona, 35));
-            writer.Write(System.Environment.NewLine + string.Empty);
+            writer.Write(System.Environment.NewLine);
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.AdresSiedziby.Linia1, 35));
             writer.Write(System.Environment.NewLine + LeftAndClear(CoreModule.GetInstance(przelew).Config.Firma.AdresSiedziby.Linia2, 35));
-            writer.Write(ParseHeader("52D") + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).Numer.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
+            writer.Write(ParseHeader("52D") + stdp.ZRachunku.Rachunek.Numer.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
             writer.Write(przelew.Kwota.Symbol.ToUpper() + przelew.Kwota.Value.ToString(CultureInfo.GetCultureInfo("pl-PL")));
             // The orderer's and the recipient's countries after 14 spaces of indent.
-            writer.Write(System.Environment.NewLine + new string(' ', 14) + " " + RemovePolishCharacters(przelew.RachunekZleceniodawcy.Kraj) + " " + RemovePolishCharacters(((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.Kraj));
+            writer.Write(System.Environment.NewLine + new string(' ', 14) + " " + RemovePolishCharacters(przelew.RachunekZleceniodawcy.Kraj) + " " + RemovePolishCharacters(przelew.RachunekOdbiorcy.Kraj));
 
             // A 57A field is used when the recipient's bank has a SWIFT code. Otherwise 57D
             // carries the bank name and address.
-            if (!string.IsNullOrWhiteSpace(((KasaModule.RachunekBankowyRow)((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek).SWIFT))
+            if (!string.IsNullOrWhiteSpace(przelew.Rachunek.Rachunek.SWIFT))
             {
-                writer.Write(ParseHeader("57A") + LeftAndClear(((KasaModule.RachunekBankowyRow)((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek).SWIFT, 11));
+                writer.Write(ParseHeader("57A") + LeftAndClear(przelew.Rachunek.Rachunek.SWIFT, 11));
             }
             else
             {
-                writer.Write(ParseHeader("57D") + LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Nazwa, 35));
+                writer.Write(ParseHeader("57D") + LeftAndClear(przelew.Rachunek.Rachunek.Bank.Nazwa, 35));
                 writer.Write(System.Environment.NewLine);
-                writer.Write(LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Adres.Linia1, 35) + System.Environment.NewLine);
-                writer.Write(LeftAndClear(((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek.Bank.Adres.Linia2, 35));
+                writer.Write(LeftAndClear(przelew.Rachunek.Rachunek.Bank.Adres.Linia1, 35) + System.Environment.NewLine);
+                writer.Write(LeftAndClear(przelew.Rachunek.Rachunek.Bank.Adres.Linia2, 35));
             }
 
-            writer.Write(ParseHeader("59") + "/" + ((KasaModule.PrzelewBaseRow)przelew).RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
+            writer.Write(ParseHeader("59") + "/" + przelew.RachunekOdbiorcy.PełnyNRB.Replace("-", string.Empty).Replace(" ", string.Empty) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Nazwa, 35) + System.Environment.NewLine);
-            writer.Write(string.Empty + System.Environment.NewLine);
+            writer.Write(System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia1, 35) + System.Environment.NewLine);
             writer.Write(LeftAndClear(przelew.Podmiot.Adres.Linia2, 35));
             writer.Write(ParseHeader("70") + LeftAndClear(przelew.Tytulem1, 35) + System.Environment.NewLine);
@@ -141,13 +141,13 @@ namespace dorbenor.tools.FormatSerializer.Pekao
         {
             // SWIFT is padded to 12 with 'X', so an 8-character BIC "ABCDEFGH" becomes
             // "ABCDEFGHXXXX".
-            writer.Write(System.Environment.NewLine + "{1:F01" + ((KasaModule.RachunekBankowyRow)((EwidencjaSP)stdp.ZRachunku).Rachunek).SWIFT.PadRight(12, 'X'));
+            writer.Write(System.Environment.NewLine + "{1:F01" + stdp.ZRachunku.Rachunek.SWIFT.PadRight(12, 'X'));
             // Four digits are taken from the number, capped at 9999. Number 42 gives "0042".
-            writer.Write(Math.Min(((KasaModule.PrzelewBaseRow)przelew).Numer.Numer, 9999).ToString("D4"));
+            writer.Write(Math.Min(przelew.Numer.Numer, 9999).ToString("D4"));
             // Six digits come from number + 100000, capped at 999999. Number 42 gives "100042".
-            writer.Write(Math.Min(((KasaModule.PrzelewBaseRow)przelew).Numer.Numer + 100000,999999).ToString("D6")+"}");
+            writer.Write(Math.Min(przelew.Numer.Numer + 100000,999999).ToString("D6")+"}");
             // The message ends with "-}" after block 4.
-            writer.Write("{2:I100" + ((KasaModule.RachunekBankowyRow)((KasaModule.RachunekBankowyPodmiotuRow)przelew.Rachunek).Rachunek).SWIFT.PadRight(12, 'X') + "N1}{4:");
+            writer.Write("{2:I100" + przelew.Rachunek.Rachunek.SWIFT.PadRight(12, 'X') + "N1}{4:");
             InternalSerializePrzelew(writer, przelew, stdp);
             writer.Write("-}");
 
