@@ -18,13 +18,13 @@ namespace dorbenor.tools.Tools
         /// </summary>
         public static Pracownik ParsePracownik(this IParseHelper iparseHelper, string kod)
         {
-            return KadryModule.GetInstance((Soneta.Business.ISessionable)iparseHelper.Session).Pracownicy.WgKodu[kod]
+            return KadryModule.GetInstance(iparseHelper.Session).Pracownicy.WgKodu[kod]
                 ?? throw new Exception("Nie istnieje pracownik o kodzie " + kod);
         }
 
         public static DefinicjaDnia ParseDefinicja(this IParseHelper iparseHelper, string nazwa)
         {
-            return KalendModule.GetInstance((Soneta.Business.ISessionable)iparseHelper.Session).DefinicjeDni.WgNazwy[nazwa]
+            return KalendModule.GetInstance(iparseHelper.Session).DefinicjeDni.WgNazwy[nazwa]
                 ?? throw new Exception("Nie istnieje definicja dnia o nazwie" + nazwa);
         }
 

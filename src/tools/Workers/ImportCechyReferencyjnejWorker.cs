@@ -63,14 +63,14 @@ namespace dorbenor.tools.Workers
 
                                 // A missing feature is only logged. The row is still traced,
                                 // committed and saved.
-                                var struktura2 = (HistoryFeature)pracownik.Features[nazwaCechy];
+                                var cechaStruktury = (HistoryFeature)pracownik.Features[nazwaCechy];
 
-                                if (struktura2 == null)
+                                if (cechaStruktury == null)
                                     Trace.WriteLine("Brak cechy \"Struktura raportowa\"");
 
 
-                                if (struktura2 != null)
-                                    struktura2[data] = struktura;
+                                if (cechaStruktury != null)
+                                    cechaStruktury[data] = struktura;
 
                                 Trace.WriteLine($"Pracownik: {pracownik.ImięNazwisko}" +
                                                 $"| NAZWA CECHY: {nazwaCechy}" +

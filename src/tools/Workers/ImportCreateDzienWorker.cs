@@ -42,7 +42,7 @@ public class ImportCreateDzienWorker
                 foreach (var iter in listOfWorkTimes.ToList())
                 {
                     var isLb      = false;
-                    var suppLbEnd = Time.Zero;
+                    var czasLb = Time.Zero;
                     var pracownik = kadryModule.Pracownicy.WgKodu[iter.Kod];
                     if (pracownik == null)
                     {
@@ -90,7 +90,7 @@ public class ImportCreateDzienWorker
                                 if (itdzien.Definicja.Kod == "LB")
                                 {
                                     isLb      = true;
-                                    suppLbEnd = itdzien.Czas;
+                                    czasLb = itdzien.Czas;
                                 }
 
                                 Trace.WriteLine(
@@ -103,30 +103,30 @@ public class ImportCreateDzienWorker
 
                     // Start time and break come from the employee's own plan day first, then the
                     // employment calendar's day, then the calendar's default day definition.
-                    var dzienKalendopt1 = (DzienPlanu)pracownik.DniPlanu[iter.Date];
-                    var dzienKalendopt2 = (DzienKalendarza)pracownik[iter.Date].Etat.Kalendarz.Dni[iter.Date];
+                    var dzienPlanu = (DzienPlanu)pracownik.DniPlanu[iter.Date];
+                    var dzienKalendarza = (DzienKalendarza)pracownik[iter.Date].Etat.Kalendarz.Dni[iter.Date];
                     Time startTime;
-                    if (dzienKalendopt1 != null)
+                    if (dzienPlanu != null)
                     {
-                        startTime = dzienKalendopt1.OdGodziny;
+                        startTime = dzienPlanu.OdGodziny;
                         // A break found among the deleted zones takes precedence over the one in
                         // the plan or calendar.
                         if (!isLb)
                         {
-                            isLb = dzienKalendopt1.Strefy.Any(x => x.Definicja.Kod == "LB");
-                            suppLbEnd = isLb
-                                ? dzienKalendopt1.Strefy.FirstOrDefault(x => x.Definicja.Kod == "LB").Czas
+                            isLb = dzienPlanu.Strefy.Any(x => x.Definicja.Kod == "LB");
+                            czasLb = isLb
+                                ? dzienPlanu.Strefy.FirstOrDefault(x => x.Definicja.Kod == "LB").Czas
                                 : Time.Empty;
                         }
                     }
-                    else if (dzienKalendopt2 != null)
+                    else if (dzienKalendarza != null)
                     {
-                        startTime = dzienKalendopt2.OdGodziny;
+                        startTime = dzienKalendarza.OdGodziny;
                         if (!isLb)
                         {
-                            isLb = dzienKalendopt2.Strefy.Any(x => x.Definicja.Kod == "LB");
-                            suppLbEnd = isLb
-                                ? dzienKalendopt2.Strefy.FirstOrDefault(x => x.Definicja.Kod == "LB").Czas
+                            isLb = dzienKalendarza.Strefy.Any(x => x.Definicja.Kod == "LB");
+                            czasLb = isLb
+                                ? dzienKalendarza.Strefy.FirstOrDefault(x => x.Definicja.Kod == "LB").Czas
                                 : Time.Empty;
                         }
                     }
@@ -137,7 +137,7 @@ public class ImportCreateDzienWorker
                         if (!isLb)
                         {
                             isLb = definicjaDnia.Strefy.Any(x => x.Definicja.Kod == "LB");
-                            suppLbEnd = isLb
+                            czasLb = isLb
                                 ? definicjaDnia.Strefy.FirstOrDefault(x => x.Definicja.Kod == "LB").Czas
                                 : Time.Empty;
                         }
@@ -168,7 +168,7 @@ public class ImportCreateDzienWorker
                         // The break starts where the first half ends, so the first zone's duration
                         // must be set before this line.
                         item2.Praca.OdGodziny = item1.Praca.DoGodziny;
-                        item2.Praca.Czas      = suppLbEnd;
+                        item2.Praca.Czas      = czasLb;
 
                         Trace.WriteLine(
                             $"Dodano strefe;{pracownik};{iter.Date};{item2.OdGodziny};{item2.Czas};{item2.Definicja}",
@@ -235,19 +235,17 @@ public class DzienImport
     {
         if (sdate.Length >= 5)
         {
-            var timeGet = DateTime.TryParse(sdate, out var time);
-            if (!timeGet) throw new Exception("NIE DA RADY PARSOWAC WARTOSCI CZAS!!!!");
+            if (!DateTime.TryParse(sdate, out var time)) throw new Exception("NIE DA RADY PARSOWAC WARTOSCI CZAS!!!!");
             return new Time(time.Hour, time.Minute);
         }
 
-        var parseHour    = int.TryParse(sdate, out var hourToInt);
-        if (parseHour) return new Time(hourToInt, 0);
+        if (int.TryParse(sdate, out var hourToInt)) return new Time(hourToInt, 0);
         if (string.IsNullOrEmpty(sdate))
             return Time.Zero;
 
-        var time1 = sdate.Split(':');
-        var start = int.Parse(time1[0]);
-        var end   = int.Parse(time1[1]);
-        return new Time(start, end);
+        var parts   = sdate.Split(':');
+        var hours   = int.Parse(parts[0]);
+        var minutes = int.Parse(parts[1]);
+        return new Time(hours, minutes);
     }
 }

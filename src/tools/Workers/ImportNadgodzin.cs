@@ -124,9 +124,9 @@ public class ImportNadgodzin
                                         var typDnia = kalkPlanu[iterWdniu]
                                             .Definicja.Typ;
                                         if (pracownik.NieobecnośćWgDaty(iterWdniu) != null) continue;
-                                        var okres2 = pracownik[iterWdniu]
+                                        var okresEtatu = pracownik[iterWdniu]
                                             .Etat.Okres;
-                                        if (!okres2.Contains(iterWdniu) || typDnia 
+                                        if (!okresEtatu.Contains(iterWdniu) || typDnia 
                                             != TypDnia.Pracy) continue;
 
                                         var dzienKalend = (DzienPlanu)pracownik.DniPlanu[iterWdniu];

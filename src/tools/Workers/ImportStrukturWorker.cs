@@ -43,12 +43,12 @@ namespace dorbenor.tools.Workers
             // the binary .xls reader; Import only passes .xls or .xlsx files.
             using var package = plik.Contains(".xlsx") ? ExcelReaderFactory.CreateOpenXmlReader(stream): ExcelReaderFactory.CreateBinaryReader(stream);
 
-            var erc = package.AsDataSet();
+            var dataSet = package.AsDataSet();
             // The workbook must contain exactly one sheet.
-            if(erc.Tables.Count!=1)
+            if(dataSet.Tables.Count!=1)
                throw new Exception("Nieprawidłowa liczba tabel");
 
-            var wsheet = erc.Tables[0];
+            var wsheet = dataSet.Tables[0];
             // The first row is a header, so at least one data row must follow it.
             if(wsheet.Rows.Count<2)
                throw new Exception("Nieprawidłowa liczba wierszy");
@@ -169,8 +169,8 @@ namespace dorbenor.tools.Workers
       }
       private void DodajPowiazanie(ElementStrukturyOrganizacyjnej kierownik, IŹródłoPowiązaniaStrukturyOrganizacyjnej zrodlo)
       {
-         var dodajPowiadanie = new PowiązanieStrukturyOrganizacyjnej(kierownik, zrodlo); ;
-         kierownik.Session.Get<CoreModule>().PowiazaniaStrOrg.AddRow(dodajPowiadanie);
+         var powiazanie = new PowiązanieStrukturyOrganizacyjnej(kierownik, zrodlo);
+         kierownik.Session.Get<CoreModule>().PowiazaniaStrOrg.AddRow(powiazanie);
       }
       #endregion
 
@@ -216,7 +216,7 @@ namespace dorbenor.tools.Workers
                   // relinking.
                   var powiazania=struktura.WszystkieElementy.Cast<ElementStrukturyOrganizacyjnej>().SelectMany(x=>x.Powiązania).Where(f=>((Pracownik)f.Zrodlo).Kod==row.Pracownik.Kod && f.Element.Kod!=row.Pracownik.Kod).ToArray();
                   if(powiazania.Length!=0)
-                     YesHandlerMethod(session, powiazania);
+                     UsunPowiazania(session, powiazania);
 
                   // The "E" staff element created by DodajElement.
                   var pracElem=kier.WszystkieSubElementy.First(e=>e.Kod=="E"+kier.Kod);
@@ -236,7 +236,7 @@ namespace dorbenor.tools.Workers
       /// <summary>
       /// Deletes the given links inside their own nested transaction.
       /// </summary>
-      private void YesHandlerMethod(Session session, PowiązanieStrukturyOrganizacyjnej[] powiazania)
+      private void UsunPowiazania(Session session, PowiązanieStrukturyOrganizacyjnej[] powiazania)
       {
          using(ITransaction trans = session.Logout(true))
          {

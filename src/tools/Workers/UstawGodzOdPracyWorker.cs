@@ -37,11 +37,11 @@ namespace dorbenor.tools.Workers
                     using (ITransaction t = nested.Logout(true))
                     {
                         Pracownik p = (Pracownik)nested[item.Key];
-                        var KalkulatorPracy = p.Czasy.KalkPracy;
+                        var kalkulatorPracy = p.Czasy.KalkPracy;
                         // The calculator is loaded only for the span from the earliest to the
                         // latest date in the sheet for this employee, and every date it is indexed
                         // with lies in that span.
-                        KalkulatorPracy.LoadOkres(new FromTo(item.Min(x => x.Data), item.Max(x => x.Data)));
+                        kalkulatorPracy.LoadOkres(new FromTo(item.Min(x => x.Data), item.Max(x => x.Data)));
 
                         var moduleKalend = KalendModule.GetInstance(nested);
                         // Declared outside the day loop, so a day that finds no LB zone keeps the
@@ -52,7 +52,7 @@ namespace dorbenor.tools.Workers
                         {
                             var czyLb = false;
                             Time czasPraca = Time.Zero;
-                            var dzienKalkulatora = KalkulatorPracy[g.Data];
+                            var dzienKalkulatora = kalkulatorPracy[g.Data];
 
                             if (dzienKalkulatora.Definicja.Typ != TypDnia.Pracy)
                             {
@@ -99,10 +99,10 @@ namespace dorbenor.tools.Workers
                                 czasPraca = dprac.Praca.Czas * p[g.Data].Etat.Zaszeregowanie.Wymiar;
                             }
 
-                            var dzienPracy = ((DzienPracy)p.DniPracy[g.Data]);
+                            var dzienPracy = p.DniPracy[g.Data];
                             // An existing work day keeps its other zones and loses only its PN and
                             // LB zones before new ones are added. A missing one is created.
-                            if (((DzienPracy)p.DniPracy[g.Data]) != null)
+                            if (dzienPracy != null)
                             {
                                 foreach (StrefaPracy sp in dzienPracy.Strefy)
                                 {
@@ -125,7 +125,7 @@ namespace dorbenor.tools.Workers
                             // work, then the break length, then the other half. For 8 hours and 30
                             // minutes starting at 07:00 that gives 07:00 to 11:00, 11:00 to 11:30
                             // and 11:30 to 15:30.
-                            if (czyLb == true)
+                            if (czyLb)
                             {
                                 StrefaPracy sp1 = new StrefaPracy(dzienPracy);
                                 moduleKalend.StrefyPracy.AddRow(sp1);
@@ -178,8 +178,7 @@ namespace dorbenor.tools.Workers
                 List<GodzinaRozpoczecia> todoList = new List<GodzinaRozpoczecia>();
                 foreach (System.Data.DataRow row in excelWorksheet.Rows)
                 {
-                    var z = new GodzinaRozpoczecia(Session, row);
-                    todoList.Add(z);
+                    todoList.Add(new GodzinaRozpoczecia(Session, row));
                 }
                 return todoList;
             }

@@ -29,8 +29,8 @@ namespace dorbenor.tools.Workers
 
             // The calculator is built on the employee from the outer context, while rows are
             // changed through the nested session.
-            var KalkulatorPracy = new KalkulatorPracy(Pracownik);
-            KalkulatorPracy.LoadOkres(Okres);
+            var kalkulatorPracy = new KalkulatorPracy(Pracownik);
+            kalkulatorPracy.LoadOkres(Okres);
             using (Session nested = Session.Login.CreateSession(false, false))
             {
                 using (ITransaction t = nested.Logout(true))
@@ -41,7 +41,7 @@ namespace dorbenor.tools.Workers
                     {
                         RowCondition warunek = new FieldCondition.Equal("Data", dzien);
                         DzienPracy dp = modulekalend.DniPracy.WgPracownik[p][warunek].FirstOrDefault();
-                        var dzien_kalendarza = KalkulatorPracy[dzien];
+                        var dzienKalendarza = kalkulatorPracy[dzien];
                         // Days that already have a work day, non-working days and days with an
                         // absence of only some hours are skipped and logged.
                         if (dp != null)
@@ -49,13 +49,13 @@ namespace dorbenor.tools.Workers
                             Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} dzien planu nie zosta zmieniony, dzien pracy jest stworzony", "LOG USUŃ LB");
                             continue;
                         }
-                        if (dzien_kalendarza.Definicja.Typ != TypDnia.Pracy)
+                        if (dzienKalendarza.Definicja.Typ != TypDnia.Pracy)
                         {
                             Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} dzien planu nie zosta zmieniony, dzien pracy nie jest dniem pracy", "LOG USUŃ LB");
                             continue;
                         }
 
-                        if (dzien_kalendarza.Nieobecności != null && !dzien_kalendarza.NieobecnośćCałyDzień)
+                        if (dzienKalendarza.Nieobecności != null && !dzienKalendarza.NieobecnośćCałyDzień)
                         {
                             Trace.WriteLine($"Pracownik: {p}, W dniu {dzien} jest nieobecnosc godzinowa, dzien planu nie został zmieniony", "LOG USUŃ LB");
                             continue;
@@ -108,15 +108,14 @@ namespace dorbenor.tools.Workers
                         // Without a plan day, one is created from the calendar day, but only when
                         // that day has an LB zone. It gets a single PN zone with the calendar
                         // day's start and length.
-                        var dzienpl = new DzienPlanu(p, dzien);
-                        dzienpl.Definicja = modulekalend.DefinicjeDni.WgKodu["PN"].FirstOrDefault();
-                        dzienp = dzienpl;
+                        dzienp = new DzienPlanu(p, dzien);
+                        dzienp.Definicja = modulekalend.DefinicjeDni.WgKodu["PN"].FirstOrDefault();
                         modulekalend.DniKalendarza.AddRow(dzienp);
-                        StrefaKalendarza sk_ = new StrefaKalendarza(dzienp);
-                        modulekalend.StrefyKalandarza.AddRow(sk_);
-                        sk_.Definicja = modulekalend.DefinicjeStref.WgKodu["PN"].FirstOrDefault();
-                        sk_.Praca.OdGodziny = dk.OdGodziny;
-                        sk_.Praca.Czas = dk.Czas;
+                        StrefaKalendarza strefa = new StrefaKalendarza(dzienp);
+                        modulekalend.StrefyKalandarza.AddRow(strefa);
+                        strefa.Definicja = modulekalend.DefinicjeStref.WgKodu["PN"].FirstOrDefault();
+                        strefa.Praca.OdGodziny = dk.OdGodziny;
+                        strefa.Praca.Czas = dk.Czas;
                         t.Commit();
                     }
                 }
