@@ -31,7 +31,7 @@ namespace dorbenor.tools.Listener
             if (!handlersAdded)
             {
                 handlersAdded = true;
-                CoreModule.DokEwidencjiSchema.AddOnDeleted((CoreModule.DokEwidencjiRow row) => Value(row));
+                CoreModule.DokEwidencjiSchema.AddOnDeleted((CoreModule.DokEwidencjiRow row) => ValueDeleted(row));
                 CoreModule.DokEwidencjiSchema.AddOnAdded((CoreModule.DokEwidencjiRow row) => ValueAdded(row));
             }
             // Past this point only non-365 installs are checked for the feature definition and
@@ -82,7 +82,7 @@ namespace dorbenor.tools.Listener
             }
         }
 
-        private void Value(CoreModule.DokEwidencjiRow row)
+        private void ValueDeleted(CoreModule.DokEwidencjiRow row)
         {
             if (!(row.Dokument is ListaPlac lista)) return;
             // Deleting the register entry of a list left in buffer counts as reopening, so it is

@@ -90,7 +90,7 @@ namespace dorbenor.tools.Workers
                default:
                    reportRes.TemplateFileName = Path.Combine(path, "Wydruk", "wyplata pasek z adresem.aspx");
                    int i = 0;
-                   fileName = Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf"); ;
+                   fileName = Path.Combine(Path.GetDirectoryName(this.@params.Plik), $"{pasek.Pracownik.Kod}_{pasek.Data.Month:D2}-{pasek.Data.Day:D2}-{pasek.Data.Year}.pdf");
                    while(File.Exists(fileName))
                    {
                        i++;

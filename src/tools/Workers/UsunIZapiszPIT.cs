@@ -59,20 +59,20 @@ namespace dorbenor.tools.Workers
                                     // employee's text is replaced because it would act as a folder
                                     // separator in the path.
                                     var nazwaZal = d.DeklaracjaKorygowana != null ? "KOREKTA " + zal.Name : zal.Name;
-                                    using var x = File.Create(Path.Combine(@params.Sciezka, pracownik.ToString().Replace("/", "_") + " - " + nazwaZal));
+                                    using var plik = File.Create(Path.Combine(@params.Sciezka, pracownik.ToString().Replace("/", "_") + " - " + nazwaZal));
                                     // The file is written before the attachment is deleted, so a
                                     // failed write stops the action before that attachment is
                                     // removed.
-                                    stream.CopyTo(x);
-                                    x.Flush();
+                                    stream.CopyTo(plik);
+                                    plik.Flush();
 
-                                    var x1 = BusinessModule.GetInstance(nested).Attachments[zal.ID];
+                                    var zalacznik = BusinessModule.GetInstance(nested).Attachments[zal.ID];
                                     // An attachment is deleted only with full access. Otherwise it
                                     // stays in the database and only a trace entry is written, but
                                     // its file has already been written.
-                                    if (x1.AccessRight == AccessRights.FullAccess)
+                                    if (zalacznik.AccessRight == AccessRights.FullAccess)
                                     {
-                                        x1.Delete();
+                                        zalacznik.Delete();
                                     }
                                     else
                                     {

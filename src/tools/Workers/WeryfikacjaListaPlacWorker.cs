@@ -126,14 +126,12 @@ namespace dorbenor.tools.Workers
                     if (Check(r))
                         return true;
 
-                    var so = new ListaPlacVerification(r);
-
                 }
             }
 
-            var oneRowEmployee = ctx[typeof(ListaPlac), false] as ListaPlac;
-            if (oneRowEmployee != null)
-                return Check(oneRowEmployee);
+            var oneRowLista = ctx[typeof(ListaPlac), false] as ListaPlac;
+            if (oneRowLista != null)
+                return Check(oneRowLista);
 
             return false;
         }

@@ -45,7 +45,7 @@ public class WydrukSwiadectwWorker
                 context1.Set(typeof(Soneta.Types.Date), @params.NaDzien, false);
                 // Context entries are keyed by type, so this int and the string below each occupy
                 // a single slot that the templates read.
-                context1.Set(typeof(int), (int)@params.Rodzaj, false);
+                context1.Set(typeof(int), @params.Rodzaj, false);
                 context1.Set(typeof(string), @params.Przyczyna.ToString(), false);
                 
                 var reportService1 = pr.Session.GetService<IReportService>();
@@ -57,12 +57,11 @@ public class WydrukSwiadectwWorker
                     OutputFormat = Soneta.Business.UI.ReportFormats.Pdf,
                     TemplateFileName = Path.Combine(executableLocation, "Wydruk", nazwaPlikuAspx)
                 };
-                var nazwaPliku = "_";
                 var dataPlus = prac.Etat.Ubezpieczenia.Emerytalne.Do;
                 // The file name uses the day before the pension insurance end date, joined to the
                 // employee code with "_".
                 dataPlus = dataPlus.AddDays(-1);
-                var formularzNazwa = pr.Kod + nazwaPliku + dataPlus + ".pdf";
+                var formularzNazwa = pr.Kod + "_" + dataPlus + ".pdf";
                 using var streamW1 = reportService1.GenerateReport(reportResult1);
                 SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa), streamW1);
                 var opisFormularza = "";
@@ -71,7 +70,6 @@ public class WydrukSwiadectwWorker
                 if (!(prac.AdresDoKorespondencji.Ulica == "" && prac.AdresDoKorespondencji.NrDomu == "" && prac.AdresDoKorespondencji.Miejscowosc == "" && prac.AdresDoKorespondencji.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresDoKorespondencji.ToString(); else if (!(prac.AdresZamieszkania.Ulica == "" && prac.AdresZamieszkania.NrDomu == "" && prac.AdresZamieszkania.Miejscowosc == "" && prac.AdresZamieszkania.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresZamieszkania.ToString(); else if (!(prac.AdresZameldowania.Ulica == "" && prac.AdresZameldowania.NrDomu == "" && prac.AdresZameldowania.Miejscowosc == "" && prac.AdresZameldowania.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresZameldowania.ToString(); else opisFormularza = "Brak adresu";
                 Trace.WriteLine(opisFormularza, "Formularz pocztowy");
                 var formularzNazwa2 = "Formularz pocztowy_" + pr.Kod + ".pdf";
-                var reportService2 = pr.Session.GetService<IReportService>();
                 var reportResult2 = new Soneta.Business.UI.ReportResult()
                 {
                     Context = context1,
