@@ -39,20 +39,20 @@ public class WydrukSwiadectwWorker
                 
                 var executableLocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-                Context context1 = Context.Empty.Clone(pr.Session);
-                context1.Set(typeof(PracHistoria), prac, false);
-                context1.Set(typeof(Pracownik), pr, false);
-                context1.Set(typeof(Soneta.Types.Date), @params.NaDzien, false);
+                Context context = Context.Empty.Clone(pr.Session);
+                context.Set(typeof(PracHistoria), prac, false);
+                context.Set(typeof(Pracownik), pr, false);
+                context.Set(typeof(Soneta.Types.Date), @params.NaDzien, false);
                 // Context entries are keyed by type, so this int and the string below each occupy
                 // a single slot that the templates read.
-                context1.Set(typeof(int), @params.Rodzaj, false);
-                context1.Set(typeof(string), @params.Przyczyna.ToString(), false);
+                context.Set(typeof(int), @params.Rodzaj, false);
+                context.Set(typeof(string), @params.Przyczyna.ToString(), false);
                 
-                var reportService1 = pr.Session.GetService<IReportService>();
+                var reportService = pr.Session.GetService<IReportService>();
                 
                 var reportResult1 = new Soneta.Business.UI.ReportResult()
                 {
-                    Context = context1,
+                    Context = context,
                     Target = Soneta.Business.UI.ReportTargets.File,
                     OutputFormat = Soneta.Business.UI.ReportFormats.Pdf,
                     TemplateFileName = Path.Combine(executableLocation, "Wydruk", nazwaPlikuAspx)
@@ -61,26 +61,26 @@ public class WydrukSwiadectwWorker
                 // The file name uses the day before the pension insurance end date, joined to the
                 // employee code with "_".
                 dataPlus = dataPlus.AddDays(-1);
-                var formularzNazwa = pr.Kod + "_" + dataPlus + ".pdf";
-                using var streamW1 = reportService1.GenerateReport(reportResult1);
-                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa), streamW1);
+                var swiadectwoNazwa = pr.Kod + "_" + dataPlus + ".pdf";
+                using var streamW1 = reportService.GenerateReport(reportResult1);
+                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), swiadectwoNazwa), streamW1);
                 var opisFormularza = "";
                 // The first address with any non-empty field is used, in the order correspondence,
                 // residence, registered; otherwise "Brak adresu".
                 if (!(prac.AdresDoKorespondencji.Ulica == "" && prac.AdresDoKorespondencji.NrDomu == "" && prac.AdresDoKorespondencji.Miejscowosc == "" && prac.AdresDoKorespondencji.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresDoKorespondencji.ToString(); else if (!(prac.AdresZamieszkania.Ulica == "" && prac.AdresZamieszkania.NrDomu == "" && prac.AdresZamieszkania.Miejscowosc == "" && prac.AdresZamieszkania.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresZamieszkania.ToString(); else if (!(prac.AdresZameldowania.Ulica == "" && prac.AdresZameldowania.NrDomu == "" && prac.AdresZameldowania.Miejscowosc == "" && prac.AdresZameldowania.KodPocztowyS == "")) opisFormularza = pr.ImięNazwisko + " - " + prac.AdresZameldowania.ToString(); else opisFormularza = "Brak adresu";
                 Trace.WriteLine(opisFormularza, "Formularz pocztowy");
-                var formularzNazwa2 = "Formularz pocztowy_" + pr.Kod + ".pdf";
+                var formularzNazwa = "Formularz pocztowy_" + pr.Kod + ".pdf";
                 var reportResult2 = new Soneta.Business.UI.ReportResult()
                 {
-                    Context = context1,
+                    Context = context,
                     Target = Soneta.Business.UI.ReportTargets.File,
                     OutputFormat = Soneta.Business.UI.ReportFormats.Pdf,
                     TemplateFileName = Path.Combine(executableLocation, "Wydruk", "formularz_pocztowy.aspx")
                 };
                 // Both documents share one context, so the postal form sees the same employee and
                 // date.
-                using var streamW2 = reportService1.GenerateReport(reportResult2);
-                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa2), streamW2);
+                using var streamW2 = reportService.GenerateReport(reportResult2);
+                SaveOnDisk(Path.Combine(Path.GetDirectoryName(@params.Plik), formularzNazwa), streamW2);
             }
         }
         catch (Exception ex)

@@ -76,17 +76,17 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
                 {
                     using (var trans = session.Logout(true))
                     {
-                        FromTo n = pracownik.WyliczOkresRoliczeniowyNadgodzin(Params.Data);
-                        Pracownik pp = session.Modules.Kadry.Pracownicy[pracownik.ID];
-                        Trace.Write("Przetwarzany pracownik: " + pp, "Progress");
+                        FromTo okres = pracownik.WyliczOkresRoliczeniowyNadgodzin(Params.Data);
+                        Pracownik workPracownik = session.Modules.Kadry.Pracownicy[pracownik.ID];
+                        Trace.Write("Przetwarzany pracownik: " + workPracownik, "Progress");
                         //odświeżenie danych dziennych
-                        foreach (Date dataDzienPracy in n)
+                        foreach (Date dataDzienPracy in okres)
                         {
                             // Dates without a work day give null and are skipped.
-                            DzienPracy pracownikrow = pp.DniPracy[dataDzienPracy];
-                            if (pracownikrow != null)
+                            DzienPracy dzienPracy = workPracownik.DniPracy[dataDzienPracy];
+                            if (dzienPracy != null)
                             {
-                                pracownikrow.OnChanged(true);
+                                dzienPracy.OnChanged(true);
                                 trans.Commit();
                             }
                         }
