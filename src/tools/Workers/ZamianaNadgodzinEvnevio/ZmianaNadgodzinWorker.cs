@@ -573,7 +573,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
 
                                     this.PrzeliczNadgodzinyDoZmiany(ref doZmianyDni, ref doZmianyCzas, wyliczonedni, wyliczonyCzas);                                    
                                 }
-                                ((IStrefaDniaHost)dzienPracy).OnChanged(true);
+                                dzienPracy.OnChanged(true);
                                 t.Commit();
                             }
 
@@ -603,7 +603,7 @@ namespace dorbenor.tools.Workers.ZamianaNadgodzinEvnevio
                             // Dates in the period without a work-day row are skipped.
                             if (currentDzien == null)
                                 continue;
-                            ((IStrefaDniaHost)currentDzien).OnChanged(true);
+                            currentDzien.OnChanged(true);
                             t2.Commit();
                         }                        
                     }

@@ -43,7 +43,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
             _transaction = trans;
             // Takes the first NP definition found by code. No zone is created or rewritten without
             // it.
-            var defStrefyNp = (DefinicjaStrefy)KalendModule.GetInstance(session)
+            var defStrefyNp = KalendModule.GetInstance(session)
                 .DefinicjeStref.WgKodu[StrefaNadgodzinyDoWyplatyKod]
                 .CreateView().GetFirst();
             log.WriteLine("---------------------------------------------------------------------------");
@@ -104,7 +104,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                 // in the days pass are reflected here.
                 ArrayList dniDoZmiany =
                     new ArrayList(
-                        KalendModule.GetInstance(session).DniPracy.WgPracownik[filtr2].CreateView() as ICollection);
+                        KalendModule.GetInstance(session).DniPracy.WgPracownik[filtr2].CreateView());
                 DzienPracyComparer dzienPracyComparer = new DzienPracyComparer();
                 dniDoZmiany.Sort(dzienPracyComparer);
                 // Sort then Reverse gives the reverse of the comparer's order, so days are visited
@@ -165,7 +165,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         wyliczonyCzas: Time.Zero);
                     if (dzien.DzienPracy != null)
                     {
-                        ((IStrefaDniaHost)dzien.DzienPracy).OnChanged(true);
+                        dzien.DzienPracy.OnChanged(true);
                         _transaction.Commit();
                     }
                 }
@@ -211,7 +211,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
 
                     if (dzien != null)
                     {
-                        ((IStrefaDniaHost)dzien).OnChanged(true);
+                        dzien.OnChanged(true);
                         _transaction.Commit();
                     }
                 }
@@ -235,7 +235,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                 return;
             }
             StrefaPracyComparer spComaparer = new StrefaPracyComparer();
-            var strefy = new ArrayList(dzienPracy.Strefy as ICollection);
+            var strefy = new ArrayList(dzienPracy.Strefy);
             strefy.Sort(spComaparer);
             strefy.Reverse();
             // SumujGodzinyDoOdbioruZDniaPracy is zero only when the day's NDO zones carry no time,
@@ -269,7 +269,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                         {
                             // The NDO definition is looked up again so the time part can be
                             // re-created as a separate NDO zone.
-                            var defStrefyNdo = (DefinicjaStrefy)KalendModule.GetInstance(session)
+                            var defStrefyNdo = KalendModule.GetInstance(session)
                                 .DefinicjeStref.WgKodu[StrefaNadgodzinyDoOdbioruKod]
                                 .CreateView().GetFirst();
                             Time godzStart = strefa.OdGodziny;
@@ -310,7 +310,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
             }
 
             StrefaPracyComparer spComaparer = new StrefaPracyComparer();
-            var strefy = new ArrayList(dzienPracy.Strefy as ICollection);
+            var strefy = new ArrayList(dzienPracy.Strefy);
             strefy.Sort(spComaparer);
             strefy.Reverse();
             int sumaDni = SumujDniDoOdbioruZDniaPracy(dzienPracy);

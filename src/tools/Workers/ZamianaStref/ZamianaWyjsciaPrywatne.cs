@@ -94,7 +94,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
 
                     if (dp != null)
                     {
-                        ((IStrefaDniaHost)dp).OnChanged(true);
+                        dp.OnChanged(true);
                         _transaction.Commit();
                     }
                 }

@@ -115,7 +115,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                             DzienPracy dp = pracownik.DniPracy[date];
                             if (dp != null)
                             {
-                                ((IStrefaDniaHost)dp).OnChanged(true);
+                                dp.OnChanged(true);
                                 t.Commit();
                             }
                         }

@@ -111,7 +111,7 @@ namespace dorbenor.tools.Workers.ZamianaStref
                             DzienPracy dp = pracownik.DniPracy[date];
                             if (dp != null)
                             {
-                                ((IStrefaDniaHost)dp).OnChanged(true);
+                                dp.OnChanged(true);
                                 t.Commit();
                             }
                         }

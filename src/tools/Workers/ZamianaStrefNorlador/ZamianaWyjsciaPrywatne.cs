@@ -29,8 +29,7 @@ namespace dorbenor.tools.Workers.ZamianaStrefNorlador
             _transaction = trans;
             // Takes the first definition with code ZWP; it is passed to every swap and split
             // below.
-            var defOwpZwp = KalendModule.GetInstance(session).DefinicjeStref.WgKodu[StrefaOdpracowanieWyjscieZamiana].CreateView().GetFirst() as
-                DefinicjaStrefy;
+            var defOwpZwp = KalendModule.GetInstance(session).DefinicjeStref.WgKodu[StrefaOdpracowanieWyjscieZamiana].CreateView().GetFirst();
 
             log.WriteLine("---------------------------------------------------------------------------");
             log.WriteLine("Zmianana  wyjść prywatnych");
