@@ -21,13 +21,6 @@ namespace Soneta.Kalend
         public Table<StrefaKalendarza> StrefyKalandarza => new(session);
         public DefinicjeStrefTable DefinicjeStref => new(session);
         public DefinicjeDniTable DefinicjeDni => new(session);
-
-        /// <summary>The fields of a work day.</summary>
-        public abstract class DzienPracyRow : Row, IDzien
-        {
-            public Pracownik Pracownik { get; protected init; }
-            public Date Data { get; protected init; }
-        }
     }
 
     public class DniPracyTable : Table<DzienPracy>
@@ -58,12 +51,6 @@ namespace Soneta.Kalend
     public interface IDzien
     {
         Date Data { get; }
-    }
-
-    /// <summary>The host recalculates a day after its zones change.</summary>
-    public interface IStrefaDniaHost
-    {
-        void OnChanged(bool recalculate);
     }
 
     /// <summary>A zone definition; a break (Przerwa) does not count into the day's work time.</summary>
@@ -148,8 +135,10 @@ namespace Soneta.Kalend
     }
 
     [Table("DniPracy")]
-    public class DzienPracy : KalendModule.DzienPracyRow, IStrefaDniaHost
+    public class DzienPracy : Row, IDzien
     {
+        public Pracownik Pracownik { get; }
+        public Date Data { get; }
         public DzienPracy(Pracownik pracownik, Date data) => (Pracownik, Data, Session) = (pracownik, data, pracownik.Session);
 
         public SubTable<StrefaPracy> Strefy => Query<StrefaPracy>(s => s.Dzien == this);

@@ -10,28 +10,6 @@ using Soneta.Types;
 
 namespace Soneta.Kasa
 {
-    public class KasaModule
-    {
-        public abstract class RachunekBankowyRow : Row
-        {
-            public NumerRachunku Numer { get; set; }
-            public string SWIFT { get; set; } = "";
-            public Bank Bank { get; set; } = new();
-        }
-
-        public abstract class RachunekBankowyPodmiotuRow : Row
-        {
-            public RachunekBankowy Rachunek { get; set; }
-        }
-
-        public abstract class PrzelewBaseRow : Row
-        {
-            public NumerDokumentu Numer { get; set; }
-            public NumerRachunku RachunekOdbiorcy { get; set; }
-            public PrzelewWalutowyKodOplaty KodOplaty { get; set; }
-        }
-    }
-
     /// <summary>Who a transfer goes to: an employee or another subject.</summary>
     public interface IPodmiotKasowy
     {
@@ -66,10 +44,18 @@ namespace Soneta.Kasa
     }
 
     [Table("RachunkiBankowe")]
-    public class RachunekBankowy : KasaModule.RachunekBankowyRow { }
+    public class RachunekBankowy : Row
+    {
+        public NumerRachunku Numer { get; set; }
+        public string SWIFT { get; set; } = "";
+        public Bank Bank { get; set; } = new();
+    }
 
     [Table("RachunkiBankowePodmiotu")]
-    public class RachunekBankowyPodmiotu : KasaModule.RachunekBankowyPodmiotuRow { }
+    public class RachunekBankowyPodmiotu : Row
+    {
+        public RachunekBankowy Rachunek { get; set; }
+    }
 
     public class Waluta(string symbol)
     {
@@ -108,8 +94,11 @@ namespace Soneta.Kasa
     public enum PrzelewWalutowyKodOplaty { SHA, OUR, BEN, SHAwBEN }
 
     [Table("Przelewy")]
-    public class PrzelewBase : KasaModule.PrzelewBaseRow
+    public class PrzelewBase : Row
     {
+        public NumerDokumentu Numer { get; set; }
+        public NumerRachunku RachunekOdbiorcy { get; set; }
+        public PrzelewWalutowyKodOplaty KodOplaty { get; set; }
         public Date Data { get; set; }
         public IPodmiotKasowy Podmiot { get; set; }
         public RachunekBankowyPodmiotu Rachunek { get; set; }
