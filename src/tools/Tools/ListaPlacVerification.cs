@@ -15,8 +15,8 @@ namespace dorbenor.tools.Tools
     /// </summary>
     public class ListaPlacVerification
     {
-        const string SplitItem1 = "(8^";
-        const string SplitItem2 = "$|";
+        const string SplitField = "(8^";
+        const string SplitItem = "$|";
         public const string VerificationFeatureName = "Weryfikacja";
         private readonly ListaPlac _lista;
 
@@ -32,11 +32,11 @@ namespace dorbenor.tools.Tools
         {
             Items.Clear();
             // Empty segments are dropped, so a missing or empty feature gives no items.
-            foreach (var l in (value ?? string.Empty).Split(new string[] { SplitItem2 }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var l in (value ?? string.Empty).Split(new string[] { SplitItem }, StringSplitOptions.RemoveEmptyEntries))
             {
                 // Each entry needs four fields: time, accepted, verification and operator. Fewer
                 // fields throw.
-                var data = l.Split(new string[] { SplitItem1 }, StringSplitOptions.RemoveEmptyEntries);
+                var data = l.Split(new string[] { SplitField }, StringSplitOptions.RemoveEmptyEntries);
                 var item = new Item
                 {
                     Time = DateTime.Parse(data[0], CultureInfo.InvariantCulture),
@@ -56,14 +56,14 @@ namespace dorbenor.tools.Tools
                 // The invariant culture keeps the time format readable by Load's invariant
                 // DateTime.Parse.
                 value += l.Time.ToString(CultureInfo.InvariantCulture)
-                       + SplitItem1
+                       + SplitField
                        + l.Accepted.ToString()
-                       + SplitItem1
+                       + SplitField
                        + l.Verification.ToString()
-                       + SplitItem1
+                       + SplitField
                        + l.Operator;
                 // The separator is skipped only after the last item.
-                if (Items.Last() != l) value += SplitItem2;
+                if (Items.Last() != l) value += SplitItem;
             }
             // Only the feature value is set here. Saving the list is left to the surrounding
             // transaction.

@@ -24,7 +24,7 @@ public class ImportCreateDzienWorker
     [Context] public Session Session { get; set; }
 
     [Action("DorbeNor Tools\\Import dni pracy", Mode = ActionMode.ConfirmSession)]
-    public void Import2()
+    public void Import()
     {
         // The whole sheet is read before any session is opened, so a parse error in any row aborts
         // the import before anything is written.

@@ -107,14 +107,14 @@ public class FormatJpMorganSerializer : FormatEksportuPrzelewówSerializer
         // Column U: Czwarty wiersz adresu beneficjenta
         stream.Write(",");
         // Column v: Pierwszy wiersz adresu beneficjenta (może być adres zamieszkania lub adres zameldowania)
-        var a = !ph.AdresZamieszkania.IsReadOnly() ? ph.AdresZamieszkania : ph.AdresZameldowania;
+        var adres = !ph.AdresZamieszkania.IsReadOnly() ? ph.AdresZamieszkania : ph.AdresZameldowania;
 
-        stream.Write(LeftAndClear(a.Linia1, 35) +
+        stream.Write(LeftAndClear(adres.Linia1, 35) +
                      ",");
         // Column W: Drugi wiersz adresu beneficjenta
-        stream.Write(LeftAndClear(a.Linia2, 35) + ",");
+        stream.Write(LeftAndClear(adres.Linia2, 35) + ",");
         // Column X: Trzeci wiersz adresu beneficjenta
-        stream.Write(LeftAndClear(a.Miejscowosc, 35) + ",");
+        stream.Write(LeftAndClear(adres.Miejscowosc, 35) + ",");
         // Column Y: Czwarty wiersz adresu beneficjenta
         stream.Write(",");
         // Column Z: Adres e-mai
