@@ -125,7 +125,6 @@ namespace dorbenor.tools.Workers
                 {
                     if (Check(r))
                         return true;
-
                 }
             }
 
