@@ -81,7 +81,7 @@ public class FormatJpMorganSerializer : FormatEksportuPrzelewówSerializer
         // Column H: Referencja transakcji
         stream.Write(",");
         // Column I: Wartość transakcji
-        stream.Write(p.Kwota.Value.ToString(CultureInfo.InvariantCulture).Replace(",", "") + ",");
+        stream.Write(p.Kwota.Value.ToString(CultureInfo.InvariantCulture) + ",");
         // Colum J: symbol
         stream.Write(p.Kwota.Symbol + ",");
         // Column K: Code określający uregulowanie płatności
@@ -185,7 +185,7 @@ public class FormatJpMorganSerializer : FormatEksportuPrzelewówSerializer
         // Column C: ilość wysłanych rekordów
         stream.Write($"{stopka.Przelewy.Count() +2},");
         // Column D: Kwota wszystkich płatności
-        stream.Write(stopka.WartośćPrzelewów.Value.ToString(CultureInfo.InvariantCulture).Replace(",", "") ?? "");
+        stream.Write(stopka.WartośćPrzelewów.Value.ToString(CultureInfo.InvariantCulture) ?? "");
     }
 
     private static string LeftAndClear(string value, int max) => RemovePolishCharacters(value[..Math.Min(value.Length, max)]);

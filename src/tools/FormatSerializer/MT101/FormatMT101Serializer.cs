@@ -46,11 +46,6 @@ public class FormatMT101Serializer : FormatEksportuPrzelewówSerializer
     /// </summary>
     protected override void Serialize(TextWriter stream, ParametryEksportuPrzelewów stdp, object value)
     {
-        if (value is InformacjaOPrzelewach.Nagłówek)
-        {
-            return;
-        }
-
         if (value is PrzelewBase przelew)
         {
             SerializePrzelew(stream, przelew, stdp);
